@@ -1,6 +1,4 @@
 using System.Security.Permissions;
-using Microsoft.MetadirectoryServices.ERPMAConfigUtils;
-using Microsoft.MetadirectoryServices.ERPMAConfigParser;
 
 
 namespace Microsoft.MetadirectoryServices.ERP

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using SAP.Connector;
-using SAP.Connector.Rfc;
 
 namespace Microsoft.MetadirectoryServices.ERP
 {

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 
 using SAP.Connector;
 
-using Microsoft.MetadirectoryServices.ERP.ABAP;
 
 namespace Microsoft.MetadirectoryServices.ERP
 {

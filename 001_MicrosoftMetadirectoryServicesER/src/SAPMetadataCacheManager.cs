@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.OleDb;
-using System.Data.SqlTypes;
 using System.IO;
 using ADOX;
 using Microsoft.MetadirectoryServices;

@@ -471,7 +471,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 								// first function reports 0% and the last reports less than 100%.
 								// For example, with 4 functions the reports are 0, 25, 50 and 75.
 								float pctCompleted = (float)bapiCount / (float)bapiList.Length * 100;
-								OnMetadataCachingProgress(this, pctCompleted, out userCanceled);
+								OnMetadataCachingProgress(this, pctCompleted, ref userCanceled);
 								if (userCanceled)
 								{
 									// Cancelling returns before AddFunction and Save. The cache
@@ -615,7 +615,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			//
 			for (int i = hostName.Length-1; i >= 0; i--)
 			{
-				if (ConfigGeneratorUtils.IsCharValidFileName(hostName[i]))
+				if (ConfigToolUtils.IsCharValidFileName(hostName[i]))
 				{
 					funcName = hostName[i] + funcName;
 				}
@@ -1012,6 +1012,21 @@ namespace Microsoft.MetadirectoryServices.ERP
 			return false;
 		}
 
+		public SAPVersionInfo[] GetSupportedVersions()
+		{
+			SAPVersionInfo[] versions = new SAPVersionInfo[SUPPORTED_VERSIONS.Length];
+			for (int i = 0; i < SUPPORTED_VERSIONS.Length; i++)
+			{
+				versions[i].ReleaseNumber = SUPPORTED_VERSIONS[i];
+			}
+
+			return versions;
+		}
+
+		public string[] SupportedVersions
+		{
+			get { return (string[])SUPPORTED_VERSIONS.Clone(); }
+		}
 		#endregion
 
 		#region Helper Functions

@@ -2,9 +2,9 @@ using System;
 
 namespace Microsoft.MetadirectoryServices.ERP
 {
-    sealed class ConfigGeneratorUtils
+    sealed class ConfigToolUtils
     {
-        private ConfigGeneratorUtils ()
+        private ConfigToolUtils ()
         {
         }
 
@@ -45,6 +45,37 @@ namespace Microsoft.MetadirectoryServices.ERP
             }
 
             return (false);
+        }
+        /// <summary>
+        /// Reads a string of hexadecimal digits, for example a release "46C" gives 0x46C.
+        /// </summary>
+        /// <param name="hexString">The hexadecimal digits.</param>
+        /// <returns>The value of the digits.</returns>
+        public static int HextToInt (string hexString)
+        {
+            return (Convert.ToInt32 (hexString.Trim (), 16));
+        }
+
+        /// <summary>
+        /// Returns true for "true" or a non-zero number; an empty or unset value is false.
+        /// </summary>
+        /// <param name="boolString">The text of the setting.</param>
+        /// <returns>The boolean the text stands for.</returns>
+        public static bool ConvertStringToBoolean (string boolString)
+        {
+            if (!IsStringSet (boolString))
+            {
+                return (false);
+            }
+
+            boolString = boolString.Trim ();
+            if (0 == String.Compare (boolString, "true", true))
+            {
+                return (true);
+            }
+
+            int number;
+            return (Int32.TryParse (boolString, out number) && number != 0);
         }
     }
 }

@@ -1,0 +1,249 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Microsoft.MetadirectoryServices.ERP;
+using SAP.Connector;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The configuration tool's jobs (1-6) through SAPBapiDiscoveryAgent and SAPMAILWriter, against
+	/// a copy of the stand-in system sapdev. Each agent keeps its cache in this test's folder.
+	/// </summary>
+	[Collection("SAP stand-in system")]
+	public class ConfigToolJobTests : IDisposable
+	{
+		private const string ConnectionString = "ASHOST=sapdev SYSNR=00 CLIENT=800 USER=RFCUSER PASSWD=Secret01 LANG=E";
+		private static readonly string[] UserFunctions = { "BAPI_USER_CHANGE", "BAPI_USER_CREATE1", "BAPI_USER_DELETE", "BAPI_USER_GETLIST", "BAPI_USER_GET_DETAIL" };
+
+		private readonly string _dir = Path.Combine(Path.GetTempPath(), "configtool-" + Guid.NewGuid().ToString("N"));
+
+		public ConfigToolJobTests()
+		{
+			Directory.CreateDirectory(_dir);
+			File.Copy(StubPath("SAP.Connector/systems/sapdev.xml"), Path.Combine(_dir, "sapdev.xml"));
+			Environment.SetEnvironmentVariable("SAP_STANDIN_DIR", _dir);
+			if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", StubPath("registry"));
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(_dir, true);
+		}
+
+		private static string StubPath(string path, [CallerFilePath] string testFile = null)
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "../stubs", path));
+		}
+
+		private class ServerConnection : IERPServerConnection
+		{
+			public object GetConnection()
+			{
+				return Connection.GetConnection(ConnectionString);
+			}
+		}
+
+		private SAPBapiDiscoveryAgent OnlineAgent()
+		{
+			SAPBapiDiscoveryAgent agent = new SAPBapiDiscoveryAgent(new ServerConnection());
+			agent.Filename = Path.Combine(_dir, "cache.mdb");
+			return agent;
+		}
+
+		private SAPBapiDiscoveryAgent Downloaded()
+		{
+			SAPBapiDiscoveryAgent agent = OnlineAgent();
+			Assert.True(agent.DownloadAndCacheMetadata());
+			return agent;
+		}
+
+		private static string[] Sorted(string[] names)
+		{
+			Array.Sort(names);
+			return names;
+		}
+
+		[Fact]
+		public void DownloadCachesTheUserFunctionsAndReportsProgress()
+		{
+			SAPBapiDiscoveryAgent agent = OnlineAgent();
+			ArrayList events = new ArrayList();
+			agent.OnBeginMetadataCaching += delegate(object sender, int count) { events.Add("begin " + count); };
+			agent.OnMetadataCachingProgress += delegate(object sender, float percentage, ref bool cancelled) { events.Add("progress " + percentage); };
+			agent.OnEndMetadataCaching += delegate(object sender, EventArgs e) { events.Add("end"); };
+
+			Assert.True(agent.DownloadAndCacheMetadata());
+
+			Assert.Equal(new object[] { "begin 0", "begin 5", "progress 0", "progress 20", "progress 40", "progress 60", "progress 80", "end" }, events.ToArray());
+			SAPMetadataCacheManager cache = new SAPMetadataCacheManager(agent.Filename);
+			Assert.Equal(UserFunctions, Sorted(cache.SearchBapiByName("BAPI_USER*")));
+			Assert.Equal(new string[] { "BAPIADDR3", "BAPIPWD", "BAPIRET2", "BAPIRET2Table", "BAPIUSNAME", "BAPIUSNAMETable" }, Sorted(cache.GetStructureListByName("BAPI*")));
+			Assert.Equal("DEV", cache.GetSettings("SYSTEMID"));
+			Assert.Equal("46C", cache.GetSettings("SYSTEMRELEASE"));
+		}
+
+		[Fact]
+		public void CancellingInTheProgressEventStopsTheDownload()
+		{
+			SAPBapiDiscoveryAgent agent = OnlineAgent();
+			bool ended = false;
+			agent.OnMetadataCachingProgress += delegate(object sender, float percentage, ref bool cancelled) { cancelled = true; };
+			agent.OnEndMetadataCaching += delegate(object sender, EventArgs e) { ended = true; };
+
+			Assert.False(agent.DownloadAndCacheMetadata());
+			Assert.True(ended);
+			Assert.True(agent.IsEmpty);
+		}
+
+		[Fact]
+		public void SearchFindsTheFunctionsByNameAndByStructure()
+		{
+			SAPBapiDiscoveryAgent agent = Downloaded();
+
+			Assert.Equal(UserFunctions, Sorted(agent.SearchFunctionsByName("BAPI_USER*")));
+			Assert.Equal(new string[] { "BAPI_USER_CHANGE", "BAPI_USER_CREATE1", "BAPI_USER_GET_DETAIL" }, Sorted(agent.SearchFunctionsByStructureName("BAPIADDR3")));
+		}
+
+		[Fact]
+		public void MetadataAndDefinitionsAreWhatTheSystemDeclares()
+		{
+			SAPBapiDiscoveryAgent agent = Downloaded();
+
+			ERPFunctionMetadata function;
+			ERPStructureMetadata[] structures;
+			Assert.True(agent.GetFunctionMetadataInfo("BAPI_USER_GETLIST", out function, out structures));
+			ArrayList parameters = new ArrayList();
+			foreach (ERPFunctionParameterMetadata parameter in function.Parameters)
+				parameters.Add(string.Format("{0} {1} {2} {3} {4}", parameter.Name, parameter.Type, parameter.Direction, parameter.Optional, parameter.Type == ERPMetadataStructureType.Table ? parameter.Structure : parameter.Length.ToString()));
+			Assert.Equal(new object[] { "MAX_ROWS Integer Input True 4", "USERNAME String Input True 12", "ROWS Integer Output False 4", "USERLIST Table InputOutput True BAPIUSNAMETable", "RETURN Table InputOutput True BAPIRET2Table" }, parameters.ToArray());
+			Assert.Equal(new string[] { "BAPIUSNAMETable", "BAPIUSNAME", "BAPIRET2Table", "BAPIRET2" }, Array.ConvertAll(structures, s => s.Name));
+			Assert.Equal(ERPMetadataStructureType.Table, structures[0].ERPType);
+			Assert.Equal("BAPIUSNAME", structures[0].Fields[0].Name);
+
+			ERPFunctionParameterMetadata address = agent.GetFunctionMetadataInfo("BAPI_USER_GET_DETAIL").Parameters[1];
+			Assert.Equal("ADDRESS Structure Output BAPIADDR3", string.Format("{0} {1} {2} {3}", address.Name, address.Type, address.Direction, address.Structure));
+			ERPStructureMetadata addr3 = agent.GetStructureMetadataInfo("BAPIADDR3");
+			Assert.Equal(new string[] { "FIRSTNAME", "LASTNAME", "FULLNAME", "DEPARTMENT", "E_MAIL", "TEL1_NUMBR" }, addr3.Fields.ConvertAll(f => f.Name).ToArray());
+			Assert.Equal(241, addr3.Fields[4].Length);
+
+			FunctionDef functionDef = agent.GetFunctionDef("BAPI_USER_GETLIST");
+			Assert.Equal("BAPI_USER_GETLIST", functionDef.Name);
+			ArrayList paramDefs = new ArrayList();
+			foreach (FunctionParamDef paramDef in functionDef.Parameters)
+				paramDefs.Add(paramDef.Name + (paramDef.IsStructure ? " " + paramDef.StructureName : ""));
+			Assert.Equal(new object[] { "MAX_ROWS", "USERNAME", "ROWS", "USERLIST BAPIUSNAMETable", "RETURN BAPIRET2Table" }, paramDefs.ToArray());
+			StructureDef table = agent.GetStructureDef("BAPIUSNAMETable");
+			Assert.Equal("item BAPIUSNAME", table.Fields[0].Name + " " + table.Fields[0].ListOf);
+			ArrayList structureDefs = new ArrayList();
+			foreach (StructureDef structureDef in agent.GetStructureDefs("BAPI_USER_GET_DETAIL"))
+				structureDefs.Add(structureDef.Name + " " + structureDef.Fields.Count);
+			Assert.Equal(new object[] { "BAPIADDR3 6", "BAPIRET2Table 1", "BAPIRET2 4" }, structureDefs.ToArray());
+		}
+
+		[Fact]
+		public void OfflineAgentWorksOnALoadedCacheFile()
+		{
+			string file = Path.Combine(_dir, "offline.mdb");
+			File.Copy(Downloaded().Filename, file);
+			SAPBapiDiscoveryAgent agent = new SAPBapiDiscoveryAgent();
+			agent.LoadCacheFile(file);
+
+			Assert.Equal(UserFunctions, Sorted(agent.SearchFunctionsByName("BAPI_USER*")));
+			Assert.Equal(3, agent.SearchFunctionsByStructureName("BAPIADDR3").Length);
+			Assert.False(agent.IsEmpty);
+			Assert.True(agent.IsSchemaValid);
+
+			ERPStructureMetadata structure = new ERPStructureMetadata();
+			structure.Name = "ZADDR";
+			structure.ERPType = ERPMetadataStructureType.Structure;
+			ERPFieldMetadata field = new ERPFieldMetadata();
+			field.Name = "CITY";
+			field.Length = 40;
+			structure.Fields.Add(field);
+			agent.AddStructureDef(structure, true);
+			ERPFunctionMetadata function = new ERPFunctionMetadata();
+			function.Name = "Z_ADDR_GET";
+			ERPFunctionParameterMetadata parameter = new ERPFunctionParameterMetadata();
+			parameter.Name = "ADDRESS";
+			parameter.Type = ERPMetadataStructureType.Structure;
+			parameter.Direction = ERPMetadataDirection.Output;
+			parameter.Structure = "ZADDR";
+			function.Parameters.Add(parameter);
+			agent.AddFunctionDef(function, true);
+			agent.AddSettings("ZNOTE", "offline");
+
+			Assert.Equal(new string[] { "Z_ADDR_GET" }, agent.SearchFunctionsByStructureName("ZADDR"));
+			Assert.Equal(ERPMetadataDirection.Output, agent.GetFunctionMetadataInfo("Z_ADDR_GET").Parameters[0].Direction);
+			Assert.Equal(80, agent.GetStructureMetadataInfo("ZADDR").Fields[0].Length2);
+			Assert.Equal("offline", agent.GetSettings("ZNOTE"));
+
+			agent.TruncateCacheFile();
+			Assert.True(agent.IsEmpty);
+			Assert.True(agent.IsSchemaValid);
+			Assert.Empty(agent.SearchFunctionsByName("*"));
+		}
+
+		[Fact]
+		public void VersionQueryAnswersFromTheSupportedPatterns()
+		{
+			SAPBapiDiscoveryAgent agent = new SAPBapiDiscoveryAgent();
+
+			Assert.True(agent.IsVersionSupported("46C"));
+			Assert.False(agent.IsVersionSupported("31I"));
+			Assert.Equal(new string[] { "46[B-D]", "6[1-4]0" }, agent.SupportedVersions);
+		}
+
+		/// <summary>
+		/// Loads the written proxy assembly in its own application domain and calls the user list.
+		/// </summary>
+		private class ProxyCaller : MarshalByRefObject
+		{
+			public string[] ListUsers(string assemblyFile)
+			{
+				Assembly proxyAssembly = Assembly.LoadFrom(assemblyFile);
+				string ns = "Microsoft.MetadirectoryServices.ERP.";
+				SAPClient proxy = (SAPClient)Activator.CreateInstance(proxyAssembly.GetType(ns + "UserProxy"), ConnectionString);
+				object[] arguments = { 0, "", 0, Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIUSNAMETable")), Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIRET2Table")) };
+				proxy.GetType().GetMethod("BAPI_USER_GETLIST").Invoke(proxy, arguments);
+
+				ArrayList users = new ArrayList();
+				foreach (object row in (SAPTable)arguments[3])
+					users.Add(row.GetType().GetProperty("USERNAME").GetValue(row, null));
+				users.Add("ROWS " + arguments[2]);
+				return (string[])users.ToArray(typeof(string));
+			}
+		}
+
+		[Fact]
+		public void WrittenProxyAssemblyCallsTheUserList()
+		{
+			SAPBapiDiscoveryAgent agent = Downloaded();
+			ERPFunctionMetadata function;
+			ERPStructureMetadata[] structures;
+			agent.GetFunctionMetadataInfo("BAPI_USER_GETLIST", out function, out structures);
+
+			SAPMAILWriter writer = new SAPMAILWriter("UserProxy", "UserProxy");
+			writer.AddStructures(structures);
+			writer.AddFunction(function);
+			writer.Save("UserProxy.dll");
+			string proxyFile = Path.Combine(_dir, "UserProxy.dll");
+			File.Move("UserProxy.dll", proxyFile);
+
+			AppDomain domain = AppDomain.CreateDomain("proxy", null, AppDomain.CurrentDomain.SetupInformation);
+			try
+			{
+				ProxyCaller caller = (ProxyCaller)domain.CreateInstanceAndUnwrap(typeof(ProxyCaller).Assembly.FullName, typeof(ProxyCaller).FullName);
+				Assert.Equal(new string[] { "ALICE", "BOB", "CAROL", "DAVE", "RFCUSER", "ROWS 5" }, caller.ListUsers(proxyFile));
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+	}
+}
