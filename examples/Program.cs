@@ -104,6 +104,9 @@ namespace Example
 			Console.WriteLine("functions BAPI_USER*: {0}", string.Join(", ", discovery.SearchFunctionsByName("BAPI_USER*")));
 			Console.WriteLine("functions using BAPIADDR3: {0}", string.Join(", ", discovery.SearchFunctionsByStructureName("BAPIADDR3")));
 
+			// The proxy assembly is saved into the folder that is current when the writer is made.
+			string current = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = _extensions;
 			SAPMAILWriter writer = new SAPMAILWriter(AgentName, AgentName + "Proxy");
 			Hashtable structuresAdded = new Hashtable();
 			XmlDocument config = new XmlDocument();
@@ -127,9 +130,6 @@ namespace Example
 				Console.WriteLine("proxy method for {0}", function.Name);
 			}
 
-			// The proxy assembly is saved into the current folder.
-			string current = Environment.CurrentDirectory;
-			Environment.CurrentDirectory = _extensions;
 			writer.Save(AgentName + ".dll");
 			Environment.CurrentDirectory = current;
 			Console.WriteLine("wrote {0}", Path.Combine(_extensions, AgentName + ".dll"));

@@ -64,7 +64,7 @@ namespace Tests
 
 		private static string[] Sorted(string[] names)
 		{
-			Array.Sort(names);
+			Array.Sort(names, StringComparer.Ordinal);
 			return names;
 		}
 
@@ -165,6 +165,11 @@ namespace Tests
 			field.Name = "CITY";
 			field.Length = 40;
 			structure.Fields.Add(field);
+			field = new ERPFieldMetadata();
+			field.Name = "FLOOR";
+			field.ERPType = ERPMetadataStructureType.Integer;
+			field.Length = 4;
+			structure.Fields.Add(field);
 			agent.AddStructureDef(structure, true);
 			ERPFunctionMetadata function = new ERPFunctionMetadata();
 			function.Name = "Z_ADDR_GET";
@@ -179,7 +184,8 @@ namespace Tests
 
 			Assert.Equal(new string[] { "Z_ADDR_GET" }, agent.SearchFunctionsByStructureName("ZADDR"));
 			Assert.Equal(ERPMetadataDirection.Output, agent.GetFunctionMetadataInfo("Z_ADDR_GET").Parameters[0].Direction);
-			Assert.Equal(80, agent.GetStructureMetadataInfo("ZADDR").Fields[0].Length2);
+			// Character lengths double for the second layout; integers keep theirs.
+			Assert.Equal(new int[] { 80, 4 }, agent.GetStructureMetadataInfo("ZADDR").Fields.ConvertAll(f => f.Length2).ToArray());
 			Assert.Equal("offline", agent.GetSettings("ZNOTE"));
 
 			agent.TruncateCacheFile();

@@ -110,7 +110,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			try
 			{
 				// The copy is zeroed in the finally block, so the caller's string is not touched.
-				newPassword = (string)newPassword.Clone();
+				newPassword = string.Copy(newPassword);
 				objToProccess = _configParser.ObjectTypes[csentry.ObjectType];
 
 				string opName = "setpassword";
@@ -168,7 +168,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			{
 				// The copy is cleared both at the end of the try block and in finally, so it is
 				// cleared on every path.
-				password = (string)password.Clone();
+				password = string.Copy(password);
 				ValidateConnectionParameters(connectTo, user, password);
 				_serverName = GetServerNameFromConnecToParam(connectTo);
 				_configParser = new SAPConfigurationParser(_maConfigurationPath);
@@ -377,7 +377,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 				// Unlike the other entry points, this checks the parameters before copying the
 				// password, so a null password throws before a copy is made.
 				ValidateConnectionParameters(connectTo, user, password);
-				password = (string)password.Clone();
+				password = string.Copy(password);
 				_configParser = new SAPConfigurationParser(_maConfigurationPath);
 				_sapBindingAgent = new SAPBindingAgent(_configParser, _maInstanceName, connectTo, user, password);
 				if (_sapBindingAgent.IsConnected == false)
@@ -435,7 +435,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			string tempTableFilePath = string.Empty;
 			// The password is copied so that zeroing it at the end clears this copy and not the
 			// caller's string.
-			password = (string)password.Clone();
+			password = string.Copy(password);
 
 			try
 			{

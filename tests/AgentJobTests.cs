@@ -1,0 +1,211 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Xml;
+using Microsoft.MetadirectoryServices;
+using Microsoft.MetadirectoryServices.ERP;
+using SAP.Connector;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The agent's jobs (import, export, password, connection) run through SAPMA as the
+	/// synchronization engine calls them, against a copy of the stand-in system sapdev. Each test
+	/// first does the configuration tool's part: the proxy assembly for the sample configuration's
+	/// functions, written with SAPMAILWriter from metadata read through SAPBapiDiscoveryAgent, and
+	/// the configuration itself as SAPUsers.xml beside it in the extensions directory.
+	/// </summary>
+	[Collection("SAP stand-in system")]
+	public class AgentJobTests : IDisposable
+	{
+		private const string Agent = "SAPUsers";
+		private const string Host = "sapdev";
+		private const string User = "RFCUSER";
+		private const string Password = "Secret01";
+
+		private readonly string _dir = Path.Combine(Path.GetTempPath(), "agentjobs-" + Guid.NewGuid().ToString("N"));
+
+		public AgentJobTests()
+		{
+			Directory.CreateDirectory(_dir);
+			File.Copy(StubPath("SAP.Connector/systems/sapdev.xml"), Path.Combine(_dir, Host + ".xml"));
+			Environment.SetEnvironmentVariable("SAP_STANDIN_DIR", _dir);
+			if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", StubPath("registry"));
+
+			string sample = StubPath("../examples/config/SAPUsers.xml");
+			WriteProxyAssembly(sample);
+			File.Copy(sample, Path.Combine(_dir, Agent + ".xml"));
+			Utils.ExtensionsDirectory = _dir;
+			MAUtils.MAFolder = "MAData\\" + Agent;
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(_dir, true);
+		}
+
+		private static string StubPath(string path, [CallerFilePath] string testFile = null)
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "../stubs", path));
+		}
+
+		private static string ConnectionString(string user, string password)
+		{
+			return string.Format("ASHOST={0} SYSNR=00 CLIENT=800 USER={1} PASSWD={2} LANG=E", Host, user, password);
+		}
+
+		/// <summary>
+		/// The configuration tool's part: one proxy method per configured function, with the
+		/// structures and tables they use, saved as &lt;agent&gt;.dll in the extensions directory.
+		/// </summary>
+		private void WriteProxyAssembly(string configuration)
+		{
+			XmlDocument document = new XmlDocument();
+			document.Load(configuration);
+			SAPBapiDiscoveryAgent discovery = new SAPBapiDiscoveryAgent(ConnectionString(User, Password));
+			discovery.Filename = Path.Combine(_dir, "metadata.cache");
+			discovery.Filter = "BAPI_USER*";
+			Assert.True(discovery.DownloadAndCacheMetadata());
+			Hashtable structures = new Hashtable();
+			ArrayList functions = new ArrayList();
+			foreach (XmlElement function in document.SelectNodes("/config/functions/function"))
+			{
+				ERPFunctionMetadata functionInfo;
+				ERPStructureMetadata[] structureInfos;
+				Assert.True(discovery.GetFunctionMetadataInfo(function.GetAttribute("name"), out functionInfo, out structureInfos));
+				functions.Add(functionInfo);
+				foreach (ERPStructureMetadata structureInfo in structureInfos)
+					structures[structureInfo.Name] = structureInfo;
+			}
+
+			SAPMAILWriter writer = new SAPMAILWriter(Agent, Agent + "Proxy");
+			writer.AddStructures((ERPStructureMetadata[])new ArrayList(structures.Values).ToArray(typeof(ERPStructureMetadata)));
+			foreach (ERPFunctionMetadata functionInfo in functions)
+				writer.AddFunction(functionInfo);
+			writer.Save(Agent + ".dll");
+			File.Move(Agent + ".dll", Path.Combine(_dir, Agent + ".dll"));
+		}
+
+		private XmlElement StoredUser(string name)
+		{
+			XmlDocument system = new XmlDocument();
+			system.Load(Path.Combine(_dir, Host + ".xml"));
+			return (XmlElement)system.SelectSingleNode("/system/user[@USERNAME='" + name + "']");
+		}
+
+		private static ConfigParameterCollection Parameters()
+		{
+			ConfigParameterCollection parameters = new ConfigParameterCollection();
+			parameters.Add(new ConfigParameter("characterSet", "include [A-Z]"));
+			parameters.Add(new ConfigParameter("iterationDepthCount", "1"));
+			return parameters;
+		}
+
+		private static TypeDescriptionCollection Types()
+		{
+			TypeDescriptionCollection types = new TypeDescriptionCollection();
+			types.Add(new TypeDescription("user"));
+			return types;
+		}
+
+		private static CSEntry Entry(string userName, string firstName, string lastName)
+		{
+			CSEntry entry = new CSEntry("user");
+			entry["userName"].Value = userName;
+			entry["firstName"].Value = firstName;
+			entry["lastName"].Value = lastName;
+			return entry;
+		}
+
+		private string Import(bool full, ref string customData)
+		{
+			string fileName = Path.Combine(_dir, "import.txt");
+			new SAPMA().GenerateImportFile(fileName, Host, User, Password, Parameters(), full, Types(), ref customData);
+			return File.ReadAllText(fileName);
+		}
+
+		[Fact]
+		public void FullImportWritesOneBlockPerUserAndTheCheckpoint()
+		{
+			string customData = string.Empty;
+			string import = Import(true, ref customData);
+
+			// One block per user of the system, each user once although the list is read in
+			// segments "A*" ... "Z*".
+			Assert.Equal(5, Regex.Matches(import, "^objecttype: user$", RegexOptions.Multiline).Count);
+			foreach (string user in new string[] { "RFCUSER", "ALICE", "BOB", "CAROL", "DAVE" })
+				Assert.Single(Regex.Matches(import, "^userName: " + user + "$", RegexOptions.Multiline));
+			XmlElement alice = StoredUser("ALICE");
+			Assert.Contains("firstName: " + alice.GetAttribute("FIRSTNAME"), import);
+			Assert.Contains("email: " + alice.GetAttribute("E_MAIL"), import);
+			Assert.Contains("import-lastRunDate", customData);
+		}
+	
+		[Fact]
+		public void DeltaImportNeedsTheCheckpointOfAFullImport()
+		{
+			string customData = string.Empty;
+			Exception refused = Assert.Throws<ExtensibleExtensionException>(() => Import(false, ref customData));
+			Assert.Equal("No full import has run yet. Run a full import before a delta import.", refused.Message);
+
+			Import(true, ref customData);
+			string import = Import(false, ref customData);
+			Assert.Equal(5, Regex.Matches(import, "^objecttype: user$", RegexOptions.Multiline).Count);
+		}
+
+		[Fact]
+		public void ExportAddsReplacesAndDeletesUsers()
+		{
+			SAPMA ma = new SAPMA();
+			ma.BeginExport(Host, User, Password, Parameters(), Types());
+
+			string[] all = new string[] { "userName", "firstName", "lastName" };
+			ma.ExportEntry(ModificationType.Add, all, Entry("EVE", "Eve", "Evans"));
+			Assert.Equal("Evans", StoredUser("EVE").GetAttribute("LASTNAME"));
+
+			// SAP refuses a second user of that name: that entry fails, the run goes on.
+			Exception refused = Assert.Throws<EntryExportException>(() => ma.ExportEntry(ModificationType.Add, all, Entry("ALICE", "Alice", "Again")));
+			Assert.Contains("User ALICE already exists", refused.Message);
+
+			ma.ExportEntry(ModificationType.Replace, new string[] { "lastName" }, Entry("EVE", "Eve", "Evers"));
+			Assert.Equal("Evers", StoredUser("EVE").GetAttribute("LASTNAME"));
+
+			ma.ExportEntry(ModificationType.Delete, new string[0], Entry("EVE", "Eve", "Evers"));
+			Assert.Null(StoredUser("EVE"));
+			ma.EndExport();
+		}
+
+		[Fact]
+		public void SetPasswordChangesTheLogonPassword()
+		{
+			SAPMA ma = new SAPMA();
+			ma.BeginConnectionToServer(Host, User, Password);
+			string newPassword = "Changed1";
+			ma.SetPassword(Entry("ALICE", "Alice", "Archer"), newPassword);
+			ma.EndConnectionToServer();
+
+			Connection.GetConnection(ConnectionString("ALICE", newPassword)).Open();
+			Assert.Throws<NotSupportedException>(() => ma.ChangePassword(Entry("ALICE", "Alice", "Archer"), newPassword, "Other123"));
+			Assert.Throws<NotSupportedException>(() => ma.RequireChangePasswordOnNextLogin(Entry("ALICE", "Alice", "Archer"), true));
+		}
+
+		[Fact]
+		public void ConnectionNeedsTheRightPassword()
+		{
+			SAPMA ma = new SAPMA();
+			Assert.Throws<ServerDownException>(() => ma.BeginConnectionToServer(Host, User, "Wrong999"));
+
+			ma.BeginConnectionToServer(Host, User, Password);
+			SAPBindingAgent agent = (SAPBindingAgent)typeof(SAPMA).GetField("_sapBindingAgent", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ma);
+			Assert.True(agent.IsConnected);
+			ma.EndConnectionToServer();
+			Assert.False(agent.IsConnected);
+			Assert.Equal(ConnectionSecurityLevel.NotSecure, ma.GetConnectionSecurityLevel());
+		}
+	}
+}
