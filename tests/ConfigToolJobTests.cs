@@ -119,14 +119,17 @@ namespace Tests
 			Assert.True(agent.GetFunctionMetadataInfo("BAPI_USER_GETLIST", out function, out structures));
 			ArrayList parameters = new ArrayList();
 			foreach (ERPFunctionParameterMetadata parameter in function.Parameters)
-				parameters.Add(string.Format("{0} {1} {2} {3} {4}", parameter.Name, parameter.Type, parameter.Direction, parameter.Optional, parameter.Type == ERPMetadataStructureType.Table ? parameter.Structure : parameter.Length.ToString()));
-			Assert.Equal(new object[] { "MAX_ROWS Integer Input True 4", "USERNAME String Input True 12", "ROWS Integer Output False 4", "USERLIST Table InputOutput True BAPIUSNAMETable", "RETURN Table InputOutput True BAPIRET2Table" }, parameters.ToArray());
+				parameters.Add(string.Format("{0} {1} {2} {3}", parameter.Name, parameter.Direction, parameter.Optional, parameter.Type == ERPMetadataStructureType.Table ? parameter.Structure : parameter.Length.ToString()));
+			Assert.Equal(new object[] { "MAX_ROWS Input True 4", "USERNAME Input True 12", "ROWS Output False 4", "USERLIST InputOutput True BAPIUSNAMETable", "RETURN InputOutput True BAPIRET2Table" }, parameters.ToArray());
+			// Compared as values: Table and table are one value with two names.
+			Assert.Equal(new ERPMetadataStructureType[] { ERPMetadataStructureType.Integer, ERPMetadataStructureType.String, ERPMetadataStructureType.Integer, ERPMetadataStructureType.Table, ERPMetadataStructureType.Table }, function.Parameters.ConvertAll(p => p.Type).ToArray());
 			Assert.Equal(new string[] { "BAPIUSNAMETable", "BAPIUSNAME", "BAPIRET2Table", "BAPIRET2" }, Array.ConvertAll(structures, s => s.Name));
 			Assert.Equal(ERPMetadataStructureType.Table, structures[0].ERPType);
 			Assert.Equal("BAPIUSNAME", structures[0].Fields[0].Name);
 
 			ERPFunctionParameterMetadata address = agent.GetFunctionMetadataInfo("BAPI_USER_GET_DETAIL").Parameters[1];
-			Assert.Equal("ADDRESS Structure Output BAPIADDR3", string.Format("{0} {1} {2} {3}", address.Name, address.Type, address.Direction, address.Structure));
+			Assert.Equal("ADDRESS Output BAPIADDR3", string.Format("{0} {1} {2}", address.Name, address.Direction, address.Structure));
+			Assert.Equal(ERPMetadataStructureType.Structure, address.Type);
 			ERPStructureMetadata addr3 = agent.GetStructureMetadataInfo("BAPIADDR3");
 			Assert.Equal(new string[] { "FIRSTNAME", "LASTNAME", "FULLNAME", "DEPARTMENT", "E_MAIL", "TEL1_NUMBR" }, addr3.Fields.ConvertAll(f => f.Name).ToArray());
 			Assert.Equal(241, addr3.Fields[4].Length);
