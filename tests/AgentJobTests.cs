@@ -98,10 +98,10 @@ namespace Tests
 			return (XmlElement)system.SelectSingleNode("/system/user[@USERNAME='" + name + "']");
 		}
 
-		private static ConfigParameterCollection Parameters()
+		private static ConfigParameterCollection Parameters(string characterSet = "include [A-Z]")
 		{
 			ConfigParameterCollection parameters = new ConfigParameterCollection();
-			parameters.Add(new ConfigParameter("characterSet", "include [A-Z]"));
+			parameters.Add(new ConfigParameter("characterSet", characterSet));
 			parameters.Add(new ConfigParameter("iterationDepthCount", "1"));
 			return parameters;
 		}
@@ -122,10 +122,10 @@ namespace Tests
 			return entry;
 		}
 
-		private string Import(bool full, ref string customData)
+		private string Import(bool full, ref string customData, string characterSet = "include [A-Z]")
 		{
 			string fileName = Path.Combine(_dir, "import.txt");
-			new SAPMA().GenerateImportFile(fileName, Host, User, Password, Parameters(), full, Types(), ref customData);
+			new SAPMA().GenerateImportFile(fileName, Host, User, Password, Parameters(characterSet), full, Types(), ref customData);
 			return File.ReadAllText(fileName);
 		}
 
@@ -144,8 +144,12 @@ namespace Tests
 			Assert.Contains("firstName: " + alice.GetAttribute("FIRSTNAME"), import);
 			Assert.Contains("email: " + alice.GetAttribute("E_MAIL"), import);
 			Assert.Contains("import-lastRunDate", customData);
+
+			// The list is read only for the names the character set starts.
+			import = Import(true, ref customData, "include [A-C]");
+			Assert.Equal(3, Regex.Matches(import, "^objecttype: user$", RegexOptions.Multiline).Count);
 		}
-	
+
 		[Fact]
 		public void DeltaImportNeedsTheCheckpointOfAFullImport()
 		{
@@ -172,6 +176,9 @@ namespace Tests
 			Exception refused = Assert.Throws<EntryExportException>(() => ma.ExportEntry(ModificationType.Add, all, Entry("ALICE", "Alice", "Again")));
 			Assert.Contains("User ALICE already exists", refused.Message);
 
+			// The change function runs only when one of its isChanged attributes changed.
+			ma.ExportEntry(ModificationType.Replace, new string[] { "userName" }, Entry("EVE", "Eve", "Other"));
+			Assert.Equal("Evans", StoredUser("EVE").GetAttribute("LASTNAME"));
 			ma.ExportEntry(ModificationType.Replace, new string[] { "lastName" }, Entry("EVE", "Eve", "Evers"));
 			Assert.Equal("Evers", StoredUser("EVE").GetAttribute("LASTNAME"));
 

@@ -22,7 +22,6 @@ namespace Microsoft.MetadirectoryServices.ERP
 		private const string RETURN_TYPE_FIELD = "TYPE";
 		private const string RETURN_MESSAGE_FIELD = "MESSAGE";
 
-		private SAPConfigurationParser _configParser;
 		private string _connectionString;
 		private Assembly _proxyAssembly;
 		private Type _proxyType;
@@ -46,12 +45,10 @@ namespace Microsoft.MetadirectoryServices.ERP
 		/// <param name="password">Password of the SAP user.</param>
 		public SAPBindingAgent(SAPConfigurationParser configParser, string maInstanceName, string connectTo, string user, string password)
 		{
-			_configParser = configParser;
-
 			StringBuilder connectionString = new StringBuilder();
 			connectionString.AppendFormat("ASHOST={0}", connectTo);
-			AppendServerInfoValue(connectionString, "SYSNR", SAPMAConstants.SAP_SYSTEM_NUMBER);
-			AppendServerInfoValue(connectionString, "CLIENT", SAPMAConstants.SAP_CLIENT);
+			AppendServerInfoValue(connectionString, "SYSNR", configParser.ServerInformation, SAPMAConstants.SAP_SYSTEM_NUMBER);
+			AppendServerInfoValue(connectionString, "CLIENT", configParser.ServerInformation, SAPMAConstants.SAP_CLIENT);
 			connectionString.AppendFormat(" USER={0} PASSWD={1} LANG=E", user, password);
 			_connectionString = connectionString.ToString();
 
@@ -466,9 +463,8 @@ namespace Microsoft.MetadirectoryServices.ERP
 		/// <summary>
 		/// Adds " KEY=value" for a serverInfo element of the configuration that has a value.
 		/// </summary>
-		private void AppendServerInfoValue(StringBuilder connectionString, string key, string serverInfoName)
+		private static void AppendServerInfoValue(StringBuilder connectionString, string key, ServerInfo serverInfo, string serverInfoName)
 		{
-			ServerInfo serverInfo = _configParser.ServerInformation;
 			if (serverInfo == null)
 			{
 				return;
@@ -494,6 +490,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 				if (string.Compare(GetAbapName(parameters[i]), RETURN_PARAMETER, true) == 0)
 				{
 					index = i;
+					break;
 				}
 			}
 
