@@ -84,7 +84,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 		{
 			get
 			{
-				return (_structureName != null && _structureName.Length > 0);
+				return SAPMAUtils.IsStringSet(_structureName);
 			}
 		}
 

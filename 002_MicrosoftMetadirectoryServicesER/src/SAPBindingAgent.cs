@@ -642,7 +642,8 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 		/// <summary>
 		/// Creates an object of the type from its element: each child element of a structure sets
-		/// the field of its ABAP name, each child element of a table is a row.
+		/// the field of its ABAP name (the property of that name), each child element of a table is
+		/// a row.
 		/// </summary>
 		private object ReadSapObject(XmlElement element, Type objectType)
 		{
@@ -658,27 +659,12 @@ namespace Microsoft.MetadirectoryServices.ERP
 					}
 					else
 					{
-						SetField(sapObject, child.Name, child.InnerText);
+						SetObjectProperty(sapObject, child.Name, child.InnerText);
 					}
 				}
 			}
 
 			return sapObject;
-		}
-
-		/// <summary>
-		/// Sets the property that carries the ABAP field name.
-		/// </summary>
-		private void SetField(object structure, string abapName, string value)
-		{
-			foreach (PropertyInfo property in structure.GetType().GetProperties())
-			{
-				RfcFieldAttribute rfcField = (RfcFieldAttribute)Attribute.GetCustomAttribute(property, typeof(RfcFieldAttribute));
-				if ((rfcField != null) && (string.Compare(rfcField.AbapName, abapName, true) == 0))
-				{
-					property.SetValue(structure, ConvertValue(value, property.PropertyType), null);
-				}
-			}
 		}
 	}
 }
