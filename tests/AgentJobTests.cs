@@ -37,11 +37,35 @@ namespace Tests
 			if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
 				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", StubPath("registry"));
 
-			string sample = StubPath("../examples/config/SAPUsers.xml");
-			WriteProxyAssembly(sample);
-			File.Copy(sample, Path.Combine(_dir, Agent + ".xml"));
+			Configure(Agent, StubPath("../examples/config/SAPUsers.xml"));
+		}
+
+		/// <summary>
+		/// The agent's proxy assembly and configuration in the extensions directory; the agent's
+		/// name is the last part of its folder.
+		/// </summary>
+		private void Configure(string agent, string configuration)
+		{
+			WriteProxyAssembly(agent, configuration);
+			File.Copy(configuration, Path.Combine(_dir, agent + ".xml"));
 			Utils.ExtensionsDirectory = _dir;
-			MAUtils.MAFolder = "MAData\\" + Agent;
+			MAUtils.MAFolder = "MAData\\" + agent;
+		}
+
+		/// <summary>
+		/// tests/Steps.xml as the agent "Steps", over a system whose BAPIADDR3 has a SUBTYPE field.
+		/// </summary>
+		private void ConfigureSteps()
+		{
+			XmlDocument system = new XmlDocument();
+			system.Load(Path.Combine(_dir, Host + ".xml"));
+			XmlElement subtype = system.CreateElement("field");
+			subtype.SetAttribute("name", "SUBTYPE");
+			subtype.SetAttribute("type", "CHAR");
+			subtype.SetAttribute("length", "4");
+			system.SelectSingleNode("/system/structure[@name='BAPIADDR3']").AppendChild(subtype);
+			system.Save(Path.Combine(_dir, Host + ".xml"));
+			Configure("Steps", StubPath("../tests/Steps.xml"));
 		}
 
 		public void Dispose()
@@ -63,13 +87,13 @@ namespace Tests
 		/// The configuration tool's part: one proxy method per configured function, with the
 		/// structures and tables they use, saved as &lt;agent&gt;.dll in the extensions directory.
 		/// </summary>
-		private void WriteProxyAssembly(string configuration)
+		private void WriteProxyAssembly(string agent, string configuration)
 		{
 			XmlDocument document = new XmlDocument();
 			document.Load(configuration);
 			SAPBapiDiscoveryAgent discovery = new SAPBapiDiscoveryAgent(ConnectionString(User, Password));
-			discovery.Filename = Path.Combine(_dir, "metadata.cache");
-			discovery.Filter = "BAPI_USER*";
+			discovery.Filename = Path.Combine(_dir, agent + ".cache");
+			discovery.Filter = "BAPI_USER*;Z_USER*";
 			Assert.True(discovery.DownloadAndCacheMetadata());
 			Hashtable structures = new Hashtable();
 			ArrayList functions = new ArrayList();
@@ -83,12 +107,12 @@ namespace Tests
 					structures[structureInfo.Name] = structureInfo;
 			}
 
-			SAPMAILWriter writer = new SAPMAILWriter(Agent, Agent + "Proxy");
+			SAPMAILWriter writer = new SAPMAILWriter(agent, agent + "Proxy");
 			writer.AddStructures((ERPStructureMetadata[])new ArrayList(structures.Values).ToArray(typeof(ERPStructureMetadata)));
 			foreach (ERPFunctionMetadata functionInfo in functions)
 				writer.AddFunction(functionInfo);
-			writer.Save(Agent + ".dll");
-			File.Move(Agent + ".dll", Path.Combine(_dir, Agent + ".dll"));
+			writer.Save(agent + ".dll");
+			File.Move(agent + ".dll", Path.Combine(_dir, agent + ".dll"));
 		}
 
 		private XmlElement StoredUser(string name)
@@ -151,15 +175,62 @@ namespace Tests
 		}
 
 		[Fact]
-		public void DeltaImportNeedsTheCheckpointOfAFullImport()
+		public void DeltaImportGetsTheUsersChangedSinceTheLastImportStarted()
 		{
 			string customData = string.Empty;
 			Exception refused = Assert.Throws<ExtensibleExtensionException>(() => Import(false, ref customData));
 			Assert.Equal("No full import has run yet. Run a full import before a delta import.", refused.Message);
 
 			Import(true, ref customData);
+			SAPMA ma = new SAPMA();
+			ma.BeginExport(Host, User, Password, Parameters(), Types());
+			ma.ExportEntry(ModificationType.Replace, new string[] { "lastName" }, Entry("BOB", "Bob", "Barker"));
+			ma.EndExport();
+			// The stand-in system records changes to the second.
+			System.Threading.Thread.Sleep(1000);
+
 			string import = Import(false, ref customData);
-			Assert.Equal(5, Regex.Matches(import, "^objecttype: user$", RegexOptions.Multiline).Count);
+			Assert.Single(Regex.Matches(import, "^objecttype: user$", RegexOptions.Multiline));
+			Assert.Contains("userName: BOB", import);
+			Assert.Contains("lastName: Barker", import);
+			Assert.DoesNotContain("objecttype", Import(false, ref customData));
+		}
+
+		[Fact]
+		public void ImportStepsPassAliasFieldsAndDatesAndHonourTheImportedTypesSchema()
+		{
+			ConfigureSteps();
+			string customData = string.Empty;
+			string import = Import(true, ref customData);
+
+			// "group" declares department single-valued; for users it is multi-valued.
+			Assert.Contains("department: Finance", import);
+			Assert.Contains("department: Alice", import);
+			Assert.Equal("Alice", StoredUser("BOB").GetAttribute("DEPARTMENT"));
+			Assert.Matches("^[0-9]{14}$", StoredUser("BOB").GetAttribute("TEL1_NUMBR"));
+		}
+
+		[Fact]
+		public void ExportAndPasswordStepsUseSubtypesAliasPropertiesAndSubOperations()
+		{
+			ConfigureSteps();
+			SAPMA ma = new SAPMA();
+			ma.BeginExport(Host, User, Password, Parameters(), Types());
+			CSEntry erin = Entry("ERIN", "Erin", "Evans");
+			erin["department"].Value = "Sales";
+			ma.ExportEntry(ModificationType.Add, new string[] { "department", "userName" }, erin);
+			Assert.Equal("Sales", StoredUser("ERIN").GetAttribute("DEPARTMENT"));
+
+			ma.ExportEntry(ModificationType.Replace, new string[0], Entry("BOB", "Bob", "Baker"));
+			Assert.Equal("Audit", StoredUser("BOB").GetAttribute("DEPARTMENT"));
+			Assert.Equal("BOB", StoredUser("BOB").GetAttribute("TEL1_NUMBR"));
+			ma.EndExport();
+
+			ma = new SAPMA();
+			ma.BeginConnectionToServer(Host, User, Password);
+			ma.SetPassword(Entry("ALICE", "Alice", "Archer"), "Changed2");
+			ma.EndConnectionToServer();
+			Assert.Equal("Changed2", StoredUser("ALICE").GetAttribute("PASSWORD"));
 		}
 
 		[Fact]

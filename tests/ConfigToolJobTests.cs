@@ -72,6 +72,7 @@ namespace Tests
 		public void DownloadCachesTheUserFunctionsAndReportsProgress()
 		{
 			SAPBapiDiscoveryAgent agent = OnlineAgent();
+			agent.Filter = "BAPI_USER*";
 			ArrayList events = new ArrayList();
 			agent.OnBeginMetadataCaching += delegate(object sender, int count) { events.Add("begin " + count); };
 			agent.OnMetadataCachingProgress += delegate(object sender, float percentage, ref bool cancelled) { events.Add("progress " + percentage); };

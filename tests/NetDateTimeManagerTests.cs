@@ -28,17 +28,19 @@ namespace Tests
 		public void WesternEuropeIsOneHourAheadInWinterAndTwoInSummer()
 		{
 			NetDateTimeManager manager = new NetDateTimeManager("W. Europe Standard Time", "yyyyMMddHHmm");
+			manager.AdjustForDaylightSavingsTime = true;
 
 			Assert.Equal("202401151300", manager.Convert(new DateTime(2024, 1, 15, 12, 0, 0, DateTimeKind.Utc)).ToString(manager.DateTimeFormat));
 			Assert.Equal("202407151400", manager.Convert(new DateTime(2024, 7, 15, 12, 0, 0, DateTimeKind.Utc)).ToString(manager.DateTimeFormat));
 		}
 
 		[Fact]
-		public void UtcLeavesTheTimeUnchanged()
+		public void WithoutDaylightSavingTheStandardOffsetAppliesInSummer()
 		{
-			NetDateTimeManager manager = new NetDateTimeManager("UTC", "yyyyMMddHHmm");
+			NetDateTimeManager manager = new NetDateTimeManager("W. Europe Standard Time", "yyyyMMddHHmm");
+			manager.AdjustForDaylightSavingsTime = false;
 
-			Assert.Equal(new DateTime(2024, 7, 15, 12, 0, 0), manager.Convert(new DateTime(2024, 7, 15, 12, 0, 0, DateTimeKind.Utc)));
+			Assert.Equal("202407151300", manager.Convert(new DateTime(2024, 7, 15, 12, 0, 0, DateTimeKind.Utc)).ToString(manager.DateTimeFormat));
 		}
 
 		[Fact]

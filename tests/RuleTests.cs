@@ -49,6 +49,10 @@ namespace Tests
 
 			Assert.Matches("^[A-Za-z]{4}[0-9]{4}$", password);
 			Assert.Matches("^[0-9]{8}$", new PasswordGenerator(6, 8, printable, "numeric").GeneratePassword());
+			// About one numeric draw in a hundred starts with three equal digits, which the rule forbids.
+			PasswordGenerator numeric = new PasswordGenerator(3, 3, printable, "numeric");
+			for (int i = 0; i < 2000; i++)
+				Assert.DoesNotMatch("^(.)\\1\\1", numeric.GeneratePassword());
 			Assert.Throws<System.ArgumentOutOfRangeException>(() => new PasswordGenerator(6, 8, "AB".ToCharArray(), "alpha"));
 		}
 	}

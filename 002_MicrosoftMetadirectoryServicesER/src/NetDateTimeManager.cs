@@ -88,9 +88,14 @@ namespace Microsoft.MetadirectoryServices.ERP
 			// Going through UTC lets the target zone apply its own offset; a DateTime of
 			// Unspecified kind is treated as local by ToUniversalTime.
 			DateTime inputDateTimeUTC = localDateTime.ToUniversalTime();
-			// The AdjustForDaylightSavingsTime flag is not consulted here, so whether daylight
-			// time applies depends only on the zone object.
-			DateTime retVal = _targetTimeZone.ToLocalTime(inputDateTimeUTC);
+			// Without the AdjustForDaylightSavingsTime flag the zone has no daylight rule, so its
+			// standard offset alone applies.
+			TimeZoneInfo zone = _targetTimeZone;
+			if (_adjustDaylightSavingsTime == false)
+			{
+				zone.DaylightDate = new SystemTime();
+			}
+			DateTime retVal = zone.ToLocalTime(inputDateTimeUTC);
 			return retVal;
 		}
 

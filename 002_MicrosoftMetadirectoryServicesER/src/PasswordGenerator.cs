@@ -235,15 +235,25 @@ namespace Microsoft.MetadirectoryServices.ERP
 			string returnString = string.Empty;
 
 			StringBuilder sb = new StringBuilder();
-			// Numeric passwords skip the compliance check, so a leading triple digit such as "000"
-			// can be returned.
-			for (int i = 0; i < _passwordMaxLength; i++)
+			// Numeric passwords are drawn again, like the alpha ones, until they pass the
+			// compliance check.
+			for (int retryAttempts = 0; retryAttempts < MAX_GENERATE_RETRIES && !IsPasswordComplient(returnString); retryAttempts++)
 			{
-				int nextChar  = NextRandom(10);
-				sb.Append(nextChar.ToString());
+				sb = new StringBuilder(_passwordMaxLength);
+				for (int i = 0; i < _passwordMaxLength; i++)
+				{
+					int nextChar  = NextRandom(10);
+					sb.Append(nextChar.ToString());
+				}
+
+				returnString = sb.ToString();
 			}
 
-			returnString = sb.ToString();
+			if (!IsPasswordComplient(returnString))
+			{
+				throw new SAPMAException(_resourceMgr.GetString("MSG_CANNOT_GENERATE_PASSWORD"));
+			}
+
 			return returnString;
 		}
 

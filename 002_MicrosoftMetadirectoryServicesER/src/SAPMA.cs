@@ -24,7 +24,6 @@ namespace Microsoft.MetadirectoryServices.ERP
 		private int _codePage;
 		private int _searchDepthCount;
 		private bool _dayLightSaving;
-		private bool _lastImportRunTime;
 		private char[] _validCharSet;
 		private SAPConfigurationParser _configParser;
 		private SAPBindingAgent _sapBindingAgent;
@@ -183,9 +182,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 				_dateMgr = new NetDateTimeManager(_targetTimeZone, _dateFormat);
 				_dateMgr.AdjustForDaylightSavingsTime = _dayLightSaving;
-				// This uses the date format, not the date time format as in import, so export date
-				// time aliases are formatted with the date pattern.
-				_dateTimeMgr = new NetDateTimeManager(_targetTimeZone, _dateFormat);
+				_dateTimeMgr = new NetDateTimeManager(_targetTimeZone, _dateTimeFormat);
 				_dateTimeMgr.AdjustForDaylightSavingsTime = _dayLightSaving;
 
 				_sapBindingAgent = new SAPBindingAgent(_configParser, _maInstanceName, connectTo, user, password);
@@ -379,6 +376,17 @@ namespace Microsoft.MetadirectoryServices.ERP
 				ValidateConnectionParameters(connectTo, user, password);
 				password = string.Copy(password);
 				_configParser = new SAPConfigurationParser(_maConfigurationPath);
+				// The date aliases of the password steps use the server's formats and time zone,
+				// as in export.
+				_serverInfo = _configParser.ServerInformation;
+				if (_serverInfo != null)
+				{
+					RetreiveServerInfoProperties(out _codePage, out _codePageName, out _dateFormat, out _dateTimeFormat, out _targetTimeZone, out _dayLightSaving);
+				}
+				_dateMgr = new NetDateTimeManager(_targetTimeZone, _dateFormat);
+				_dateMgr.AdjustForDaylightSavingsTime = _dayLightSaving;
+				_dateTimeMgr = new NetDateTimeManager(_targetTimeZone, _dateTimeFormat);
+				_dateTimeMgr.AdjustForDaylightSavingsTime = _dayLightSaving;
 				_sapBindingAgent = new SAPBindingAgent(_configParser, _maInstanceName, connectTo, user, password);
 				if (_sapBindingAgent.IsConnected == false)
 				{
@@ -493,8 +501,6 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 				// GenerateImportFile is called for each object type implemented in configuration.
 				// These objects are processed based on the order that they show up in the configuration file.
-				// _lastImportRunTime is true during the first pass of each run
-				// (Allows FIM/Identity Manager to write the actual runtime to connector space.)
 				foreach (TypeDescription type in types)
 				{
 					objToProccess = _configParser.ObjectTypes[type.Name];
@@ -505,9 +511,9 @@ namespace Microsoft.MetadirectoryServices.ERP
 					// Verify Object is implemented within Configuration
 					if (objToProccess != null)
 					{
-						// This flag lets only the first pass over the operation record the run
-						// date, even when the operation loops.
-						_lastImportRunTime = true;
+						// The run's start is saved as the checkpoint, so the next delta picks up
+						// changes made during this run.
+						string runStartTime = _dateTimeMgr.ToString();
 						aliasTable["ma.currentRuntimeDate"] = _dateMgr.NowString();
 						aliasTable["ma.currentRuntimeDateTime"] = _dateTimeMgr.Format(_dateTimeFormat);
 
@@ -515,8 +521,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 						// This is used in Delta Subroutines to pick up Changes from last DIS Run.
 						if (string.Compare(opName, "delta", true) == 0)
 						{
-							// The saved date only checks that a full run has already happened; the
-							// alias below is filled with the current time.
+							// The saved date of the previous run is what the delta steps receive.
 							string lastUpdateValue = GetLastImportDateUTC(customDataParser, objToProccess.Name);
 							
 							if (IsStringSet(lastUpdateValue) == false)
@@ -526,8 +531,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 								throw new SAPMAException(_resourceMgr.GetString("MSG_RUN_FULL_BEFOR_DELTA"));
 							}
 
-							string lastDateTimeStr = _dateTimeMgr.ToString();
-							aliasTable["ma.lastrundate"] = lastDateTimeStr;
+							aliasTable["ma.lastrundate"] = lastUpdateValue;
 						}
 
 						// Create Temporary Table to Store Import Values
@@ -547,6 +551,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 						WriteImportTableToFileStream(importTable, objToProccess.Name, typesMapCount == 0);
 						// The checkpoint is set only after the file has been written, so a failed
 						// type keeps its old date.
+						aliasTable["ma.lastrundate"] = runStartTime;
 						SetLastImportDateUTC(customDataParser, objToProccess.Name, aliasTable);
 
 						// Drop Temporaty Import Table
@@ -619,14 +624,6 @@ namespace Microsoft.MetadirectoryServices.ERP
 			// element, with the alias holding that one element.
 			if (GetOperationLoopInfo(currentOperation, aliasTable, out loopLength, out loopVariableName))
 			{
-				// The last run date is recorded before the loop so that the checkpoint saved later
-				// marks when the run started, not when it ended.
-				if (_lastImportRunTime)
-				{
-					aliasTable["ma.lastrundate"] = _dateTimeMgr.ToString();
-					_lastImportRunTime = false;
-				}
-
 				Hashtable loopVal = new Hashtable();
 				// The whole array is held aside because the alias is overwritten with one element
 				// on every pass.
@@ -656,14 +653,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			} //if OperationSteps contain an object which was returned in a Func.
 			else
 			{
-				// Without a loop the steps run first and the run date is recorded afterwards, the
-				// opposite order to the loop branch.
 				RunImportOperationSteps(currentObj, currentOperation, aliasTable, importTable, null);
-				if (_lastImportRunTime)
-				{
-					aliasTable["ma.lastrundate"] = _dateTimeMgr.ToString();
-					_lastImportRunTime = false;
-				}
 			}
 		}
 
@@ -1799,12 +1789,12 @@ namespace Microsoft.MetadirectoryServices.ERP
 				attributeName = attr;
 			}
 
-			// The first object type that defines the attribute decides whether it is multi-valued,
-			// even when it is the wrong object type.
+			// The object type being imported, the one whose import table is in use, decides
+			// whether it is multi-valued.
 			foreach (CSObjectType objectType in _configParser.ObjectTypes)
 			{
 				SchemaAttribute schemaAttribute = objectType.SchemaAttributes[attributeName];
-				if (schemaAttribute != null)
+				if (schemaAttribute != null && _tempImportTableName == string.Format("Imported{0}s", SAPMAUtils.StringToProperCase(objectType.Name)))
 				{
 					return schemaAttribute.IsMultiValue;
 				}
@@ -2314,11 +2304,12 @@ namespace Microsoft.MetadirectoryServices.ERP
 		/// <param name="csentry">CSEntry object being processed</param>
 		private void SetBapiParametersFromCSEntry(FunctionDef bapiFunctionDef, CSAttributes csAttributeMappings, Hashtable aliasTable, string[] changedAttributes, CSEntry csentry)
 		{
-			bool subTypeSupported = false;
 			string subTypeValue = string.Empty;
 
 			foreach (CSAttribute attributeMap in csAttributeMappings)
 			{
+				// Each mapping is judged by its own subtype.
+				bool subTypeSupported = false;
 				//Retrieve underlying property information
 				string fimAttribute = string.Empty;
 				string objectType = string.Empty;
@@ -2357,9 +2348,6 @@ namespace Microsoft.MetadirectoryServices.ERP
 								subTypeValue = _sapBindingAgent.GetBapiParameterValue(parameterName, "SUBTYPE") as string;
 								if (IsStringSet(subTypeValue))
 								{
-									// Once set, this flag stays true for the remaining mappings of
-									// the same call, so later mappings are checked against the
-									// subtype too.
 									subTypeSupported = true;
 								}
 
@@ -2633,9 +2621,8 @@ namespace Microsoft.MetadirectoryServices.ERP
 			//Seed ObjectToPopulate with Param Properties
 			foreach (ParamProperty paramProperty in fromParam.ParamProperties)
 			{
-				// Only properties with structure, field and value are used, so the alias branch
-				// below never runs.
-				if (IsStringSet(paramProperty.Structure) && IsStringSet(paramProperty.Field) && IsStringSet(paramProperty.Value))
+				// A property needs a structure and a field; its value is a literal or an alias.
+				if (IsStringSet(paramProperty.Structure) && IsStringSet(paramProperty.Field))
 				{
 					if (objectToPopulate == null)
 					{
@@ -2830,11 +2817,12 @@ namespace Microsoft.MetadirectoryServices.ERP
 		{
 			bool isInternalSysVar = false;
 
-			// Exact and case-sensitive matching; "ma.currentRuntimeDateTime" is not in the list.
+			// Exact and case-sensitive matching.
 			switch (name)
 			{
 				case "ma.lastrundate":
 				case "ma.currentRuntimeDate":
+				case "ma.currentRuntimeDateTime":
 				case "ma.runtimeGeneratedPassword":
 					isInternalSysVar = true;
 					break;

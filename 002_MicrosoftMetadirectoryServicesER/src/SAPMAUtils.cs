@@ -401,8 +401,8 @@ namespace Microsoft.MetadirectoryServices.ERP
         }
 
         /// <summary>
-        /// Stops at the first key that differs from the function name, so only the first enumerated
-        /// key is ever examined; Hashtable order is not defined.
+        /// Looks for the item among the aliases of every function in the list, so the result does
+        /// not depend on the Hashtable's order.
         /// </summary>
         private static bool IsItemInAliasParametertList(Hashtable aliasParameterList, string funtionName, string itemKey)
         {
@@ -414,9 +414,6 @@ namespace Microsoft.MetadirectoryServices.ERP
 
                 string functionNameKey = (string)aliasParameterListEnumerator.Key;
                 ArrayList items = (ArrayList)aliasParameterListEnumerator.Value;
-
-                if (string.Compare(funtionName, functionNameKey, true) != 0)
-                    break;
 
                 foreach (string val in items)
                 {

@@ -12,7 +12,8 @@ namespace SAP.Connector
 	/// <summary>
 	/// Answers RFC_SYSTEM_INFO, RFC_FUNCTION_SEARCH, RFC_GET_FUNCTION_INTERFACE and
 	/// RFC_GET_STRUCTURE_DEFINITION from its declared data, and the BAPI_USER_* functions over its
-	/// user store. Values cross as ABAP names: structures as Hashtables, tables as ArrayLists.
+	/// user store, which records when (UTC) each user was last created or changed, for
+	/// Z_USER_GETLIST_CHANGED. Values cross as ABAP names: structures as Hashtables, tables as ArrayLists.
 	/// </summary>
 	internal class StandInSystem
 	{
@@ -90,15 +91,18 @@ namespace SAP.Connector
 					result["TABLENGTH"] = tableLength;
 					break;
 				case "BAPI_USER_GETLIST":
+				case "Z_USER_GETLIST_CHANGED":
 					ArrayList list = new ArrayList();
 					string pattern = Text(imports["USERNAME"]).Trim();
+					string changedSince = Text(imports["CHANGED_SINCE"]).Trim();
 					int maxRows = Convert.ToInt32(imports["MAX_ROWS"]);
 					SortedList users = new SortedList(StringComparer.Ordinal);
 					foreach (XmlElement stored in _data.SelectNodes("/system/user"))
 						users[stored.GetAttribute("USERNAME")] = stored;
 					foreach (XmlElement stored in users.Values)
 					{
-						if ((pattern.Length == 0 || Like(stored.GetAttribute("USERNAME"), pattern)) && (maxRows <= 0 || list.Count < maxRows))
+						if ((pattern.Length == 0 || Like(stored.GetAttribute("USERNAME"), pattern)) && (maxRows <= 0 || list.Count < maxRows)
+							&& string.CompareOrdinal(stored.GetAttribute("CHANGED"), changedSince) >= 0)
 							list.Add(Structure("BAPIUSNAME", Attributes(stored)));
 					}
 					result["USERLIST"] = list;
@@ -159,6 +163,7 @@ namespace SAP.Connector
 			string password = Text(((imports["PASSWORD"] as Hashtable) ?? new Hashtable())["BAPIPWD"]).Trim();
 			if (password.Length > 0)
 				user.SetAttribute("PASSWORD", password);
+			user.SetAttribute("CHANGED", DateTime.UtcNow.ToString("yyyyMMddHHmmss"));
 			_data.Save(_path);
 		}
 
