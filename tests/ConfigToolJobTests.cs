@@ -79,12 +79,34 @@ namespace Tests
 
 			Assert.True(agent.DownloadAndCacheMetadata());
 
-			Assert.Equal(new object[] { "begin 0", "begin 5", "progress 0", "progress 20", "progress 40", "progress 60", "progress 80", "end" }, events.ToArray());
+			Assert.Equal(new object[] { "begin 0", "begin 5", "progress 20", "progress 40", "progress 60", "progress 80", "progress 100", "end" }, events.ToArray());
 			SAPMetadataCacheManager cache = new SAPMetadataCacheManager(agent.Filename);
 			Assert.Equal(UserFunctions, Sorted(cache.SearchBapiByName("BAPI_USER*")));
 			Assert.Equal(new string[] { "BAPIADDR3", "BAPIPWD", "BAPIRET2", "BAPIRET2Table", "BAPIUSNAME", "BAPIUSNAMETable" }, Sorted(cache.GetStructureListByName("BAPI*")));
 			Assert.Equal("DEV", cache.GetSettings("SYSTEMID"));
 			Assert.Equal("46C", cache.GetSettings("SYSTEMRELEASE"));
+		}
+
+		[Fact]
+		public void AgentGivenItsConnectionStringLaterDownloadsAndReadsTheCacheBack()
+		{
+			SAPBapiDiscoveryAgent agent = new SAPBapiDiscoveryAgent();
+			agent.ConnectionString = "USER=RFCUSER PASSWD=Secret01 CLIENT=800 SYSNR=00 LANG=E ASHOST=sapdev";
+			Assert.EndsWith("BapiCache_SAPDEV.mdb", agent.Filename);
+			agent.Filename = Path.Combine(_dir, "cache.mdb");
+			Assert.True(agent.DownloadAndCacheMetadata());
+
+			Assert.Equal(new int[] { 1, 2, 3, 4, 5 }, agent.GetFunctionMetadataInfo("BAPI_USER_GETLIST").Parameters.ConvertAll(p => p.Position).ToArray());
+			// A table parameter whose structure is not in the cache.
+			ERPFunctionMetadata function = new ERPFunctionMetadata();
+			function.Name = "Z_ROWS_GET";
+			ERPFunctionParameterMetadata parameter = new ERPFunctionParameterMetadata();
+			parameter.Name = "ROWS";
+			parameter.Type = ERPMetadataStructureType.Table;
+			parameter.Structure = "ZROW";
+			function.Parameters.Add(parameter);
+			agent.AddFunctionDef(function, true);
+			Assert.Empty(agent.GetStructureDefs("Z_ROWS_GET"));
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Data.OleDb;
 using System.IO;
 using Microsoft.MetadirectoryServices.ERP;
 using Xunit;
@@ -129,6 +130,20 @@ namespace Tests
 			Assert.True(cache.IsSchemaValid);
 			Assert.Null(cache.GetFunction("BAPI_USER_GETLIST"));
 			cache.Dispose();
+		}
+
+		[Fact]
+		public void ASchemaVersionThatIsNoNumberIsNotValid()
+		{
+			string fileName = Path.Combine(_folder, "version.mdb");
+			new SAPMetadataCacheManager(fileName).Dispose();
+			using (OleDbConnection connection = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + fileName + ";"))
+			{
+				connection.Open();
+				new OleDbCommand("update SAPSETTINGS set data='0.3a' where name='CACHEDB_SCHEMA_VERSION'", connection).ExecuteNonQuery();
+			}
+
+			Assert.False(new SAPMetadataCacheManager(fileName).IsSchemaValid);
 		}
 
 		[Fact]

@@ -141,7 +141,10 @@ namespace Microsoft.MetadirectoryServices.ERP
             }
 
             // Adapters must exist before the release lookup below, because
-            // LoadSchemaDiscoveryAdapter walks this array.
+            // LoadSchemaDiscoveryAdapter walks this array. Online, the agent's connection is opened
+            // (and created from the connection string if none is held) first, so the adapter gets it.
+            if (IsWorkOfflineMode() == false)
+                OpenConnection();
             RegisterSchemaDiscoveryAdapters(_activeSapConnection);
 
             if (IsWorkOfflineMode() == false)
@@ -162,11 +165,6 @@ namespace Microsoft.MetadirectoryServices.ERP
                 {
 					throw new SAPMAGeneratorException("Version of SAP not supported by this discovery engine");
                 }
-
-                // The release query uses its own short-lived connection, so the agent's own
-                // connection is opened only after the adapter is chosen. With no held connection
-                // this also creates one from the connection string.
-                OpenConnection();
             }
             else
             {

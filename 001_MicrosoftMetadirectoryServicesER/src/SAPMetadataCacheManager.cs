@@ -208,7 +208,7 @@ namespace Microsoft.MetadirectoryServices.ERP
                     curVersion = (float)System.Convert.ToDouble(DB_SCHEMA_VERSION);
                     cacheVersion = (float)System.Convert.ToDouble(val);
                 }
-                catch(InvalidCastException)
+                catch(FormatException)
                 {
                     return false;
                 }
@@ -588,7 +588,7 @@ namespace Microsoft.MetadirectoryServices.ERP
                     dr.Close();
                     //get function parameters
                     sqlCommandText = string.Format(
-                        @"SELECT Top {0} name, type, direction, length, length2, decimals, optional, decimals, structure 
+                        @"SELECT Top {0} name, type, direction, length, length2, decimals, optional, position, structure 
                         FROM MetaParameters 
                         WHERE Function_fk='{1}'
                         ORDER BY Sequence",_maximumRowCount.ToString(),EscapeSqlText(ret.Name));
@@ -628,11 +628,9 @@ namespace Microsoft.MetadirectoryServices.ERP
                             {
                                 param.Optional = drParameters.GetBoolean(6);
                             }
-                            // Column 7 is DECIMALS again, because the query selects it twice.
-                            // Param.Decimals ends up with the same value either way.
                             if(!IsDBNull(drParameters.GetValue(7)))
                             {
-                                param.Decimals = drParameters.GetInt32(7);
+                                param.Position = System.Convert.ToInt32(drParameters.GetValue(7));
                             }
                             if(!IsDBNull(drParameters.GetString(8)))
                             {

@@ -268,9 +268,9 @@ namespace Microsoft.MetadirectoryServices.ERP
 				{
 					// Add table structure information
 					structureInfo = GetStructureMetadataInfo(parameterItem.Structure);
-					// The table entry is added even when the cache returns null for it. Only the
-					// row structure and plain structures are checked for null.
-					metaList.Add(structureInfo);
+					// Add structure information only when exists
+					if (structureInfo != null)
+						metaList.Add(structureInfo);
 
 					// Get the structure for the table rows
 					string rowStructureName = parameterItem.Structure.Substring(0, parameterItem.Structure.Length - "Table".Length);
@@ -463,13 +463,15 @@ namespace Microsoft.MetadirectoryServices.ERP
 								structureList.Add(structureItem);
 							}
 				
+							totalFuncDef ++;
+							// Failures count toward progress because bapiCount adds
+							// totalFuncFailed, but it is only updated on the success path. A run
+							// of failures shows up at the next successful function.
+							bapiCount = totalFuncDef + totalFuncFailed;
 							// UI notification that function and structures definition are downloaded from SAP and cached
 							// Test if user has canceled the download operation
 							if (OnMetadataCachingProgress != null)
 							{
-								// The percentage is computed before the counters move, so the
-								// first function reports 0% and the last reports less than 100%.
-								// For example, with 4 functions the reports are 0, 25, 50 and 75.
 								float pctCompleted = (float)bapiCount / (float)bapiList.Length * 100;
 								OnMetadataCachingProgress(this, pctCompleted, ref userCanceled);
 								if (userCanceled)
@@ -481,11 +483,6 @@ namespace Microsoft.MetadirectoryServices.ERP
 									return false;
 								}
 							}
-							totalFuncDef ++;
-							// Failures count toward progress because bapiCount adds
-							// totalFuncFailed, but it is only updated on the success path. A run
-							// of failures shows up at the next successful function.
-							bapiCount = totalFuncDef + totalFuncFailed;
 						}
 					}
 				
@@ -564,10 +561,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 			// Parse connection string to determine appropriate CONNECTION string cachefile name
 			string parsedConnectionString = PrepareConnectionStringForParsing(_connectionString);
-			// Split with a count of 4 gives at most four pieces, and the last piece holds the rest
-			// of the string. A host key that appears after the third separator stays inside that
-			// last piece and matches only if the piece starts with it.
-			string[] parseStringArray = parsedConnectionString.Split(" ,;".ToCharArray(), 4);
+			string[] parseStringArray = parsedConnectionString.Split(" ,;".ToCharArray());
 			
 			foreach(string parseString in parseStringArray)
 			{
