@@ -272,11 +272,10 @@ namespace Microsoft.MetadirectoryServices.ERP
 						iLGenerator.Emit(OpCodes.Ldind_Ref);
 
 					}
-                    // Only RFCTYPE_INT is boxed here, so other value-type inputs reach Stelem_Ref
-                    // unboxed.
-                    if (RFCTYPE.RFCTYPE_INT == type)
+                    // Value-type inputs are boxed as their own type: int, decimal (BCD) or double (FLOAT).
+                    if ((RFCTYPE.RFCTYPE_INT == type) || (RFCTYPE.RFCTYPE_INT2 == type) || (RFCTYPE.RFCTYPE_INT1 == type) || (RFCTYPE.RFCTYPE_BCD == type) || (RFCTYPE.RFCTYPE_FLOAT == type))
                     {
-                        iLGenerator.Emit(OpCodes.Box, typeof(int));
+                        iLGenerator.Emit(OpCodes.Box, GetTypeFromRfcType(targetModule, type, RFCINOUT.IN, null, structureNameSpace));
                     }
 					//array[i] = parameter
 					iLGenerator.Emit(OpCodes.Stelem_Ref);
@@ -325,8 +324,6 @@ namespace Microsoft.MetadirectoryServices.ERP
 					iLGenerator.Emit(OpCodes.Ldelem_Ref);
 					rfcParameter = SAPMetadataConversion.ConvertERPParameterAttributesToRFC(functionInfo.Parameters[i]);
 					RFCTYPE type = rfcParameter.RfcType;
-					// A result type not listed here still gets its argument and element pushed,
-					// but no store is emitted, which leaves both on the stack.
 					switch (type)
 					{
 						case RFCTYPE.RFCTYPE_CHAR :
@@ -346,6 +343,20 @@ namespace Microsoft.MetadirectoryServices.ERP
                             iLGenerator.Emit(OpCodes.Unbox, typeof(int));
                             iLGenerator.Emit(OpCodes.Ldind_I4);
                             iLGenerator.Emit(OpCodes.Stind_I4);
+                            break;
+                        case RFCTYPE.RFCTYPE_BCD :
+                            iLGenerator.Emit(OpCodes.Unbox, typeof(decimal));
+                            iLGenerator.Emit(OpCodes.Ldobj, typeof(decimal));
+                            iLGenerator.Emit(OpCodes.Stobj, typeof(decimal));
+                            break;
+                        case RFCTYPE.RFCTYPE_FLOAT :
+                            iLGenerator.Emit(OpCodes.Unbox, typeof(double));
+                            iLGenerator.Emit(OpCodes.Ldind_R8);
+                            iLGenerator.Emit(OpCodes.Stind_R8);
+                            break;
+                        case RFCTYPE.RFCTYPE_BYTE :
+                            iLGenerator.Emit(OpCodes.Castclass, typeof(byte[]));
+                            iLGenerator.Emit(OpCodes.Stind_Ref);
                             break;
 						case RFCTYPE.RFCTYPE_STRUCTURE :
 							//parameter.Structure is the actual structure type
@@ -386,8 +397,8 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 		/// <summary>
 		/// Maps an RFC type to the CLR parameter type. IN parameters are passed by value, and other
-		/// directions use the by-reference form. Byte and unknown types ignore direction, so they
-		/// are never by-reference.
+		/// directions use the by-reference form. Unknown types ignore direction, so they are never
+		/// by-reference.
 		/// </summary>
 		public static Type GetTypeFromRfcType(ModuleBuilder targetModule, RFCTYPE rfctype, RFCINOUT direction, string structureName, string structureNameSpace)
 		{
@@ -415,7 +426,7 @@ namespace Microsoft.MetadirectoryServices.ERP
                     result = (direction == RFCINOUT.IN) ? typeof(double) : Type.GetType("System.Double&");
 					break;
 				case RFCTYPE.RFCTYPE_BYTE :
-					result = typeof(byte[]);
+					result = (direction == RFCINOUT.IN) ? typeof(byte[]) : Type.GetType("System.Byte[]&");
 					break;
 				case RFCTYPE.RFCTYPE_STRUCTURE :
 					typeName = string.Format("{0}.{1}", structureNameSpace, structureName);
