@@ -226,6 +226,20 @@ namespace Tests
 				users.Add("ROWS " + arguments[2]);
 				return (string[])users.ToArray(typeof(string));
 			}
+
+			/// <summary>Calls ValueProxy's user list with MAX_ROWS 2; gives back ROWS, RAW_VALUE and the user names.</summary>
+			public object[] ListValues(string assemblyFile)
+			{
+				Assembly proxyAssembly = Assembly.LoadFrom(assemblyFile);
+				string ns = "Microsoft.MetadirectoryServices.ERP.";
+				SAPClient proxy = (SAPClient)Activator.CreateInstance(proxyAssembly.GetType(ns + "ValueProxy"), ConnectionString);
+				object[] arguments = { 2m, 0.0, null, Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIUSNAMETable")) };
+				proxy.GetType().GetMethod("BAPI_USER_GETLIST").Invoke(proxy, arguments);
+				ArrayList values = new ArrayList(new object[] { arguments[1], arguments[2] });
+				foreach (object row in (SAPTable)arguments[3])
+					values.Add(row.GetType().GetProperty("USERNAME").GetValue(row, null));
+				return values.ToArray();
+			}
 		}
 
 		[Fact]
@@ -248,6 +262,39 @@ namespace Tests
 			{
 				ProxyCaller caller = (ProxyCaller)domain.CreateInstanceAndUnwrap(typeof(ProxyCaller).Assembly.FullName, typeof(ProxyCaller).FullName);
 				Assert.Equal(new string[] { "ALICE", "BOB", "CAROL", "DAVE", "RFCUSER", "ROWS 5" }, caller.ListUsers(proxyFile));
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+			}
+		}
+
+		[Fact]
+		public void WrittenProxyCarriesPackedFloatAndRawParameters()
+		{
+			// This test's own system data replaces the copy of the sample: a user list with a packed (DEC) import and FLOAT and RAW exports.
+			File.WriteAllText(Path.Combine(_dir, "sapdev.xml"), "<system><info RFCSAPRL='46C' />"
+				+ "<structure name='BAPIUSNAME'><field name='USERNAME' type='CHAR' length='12' /></structure>"
+				+ "<function name='BAPI_USER_GETLIST'><param name='MAX_ROWS' class='I' type='DEC' length='3' ref='ZUSMISC-MAXROWS' />"
+				+ "<param name='ROWS' class='E' type='FLOAT' ref='ZUSMISC-ROWS' /><param name='RAW_VALUE' class='E' type='RAW' length='2' ref='ZUSMISC-RAW' />"
+				+ "<param name='USERLIST' class='T' structure='BAPIUSNAME' /></function>"
+				+ "<user USERNAME='RFCUSER' PASSWORD='Secret01' /><user USERNAME='ALICE' /><user USERNAME='BOB' /></system>");
+			ERPFunctionMetadata function;
+			ERPStructureMetadata[] structures;
+			Downloaded().GetFunctionMetadataInfo("BAPI_USER_GETLIST", out function, out structures);
+			SAPMAILWriter writer = new SAPMAILWriter("ValueProxy", "ValueProxy");
+			writer.AddStructures(structures);
+			writer.AddFunction(function);
+			writer.Save("ValueProxy.dll");
+			string proxyFile = Path.Combine(_dir, "ValueProxy.dll");
+			File.Move("ValueProxy.dll", proxyFile);
+
+			AppDomain domain = AppDomain.CreateDomain("proxy", null, AppDomain.CurrentDomain.SetupInformation);
+			try
+			{
+				ProxyCaller caller = (ProxyCaller)domain.CreateInstanceAndUnwrap(typeof(ProxyCaller).Assembly.FullName, typeof(ProxyCaller).FullName);
+				// The server cut the list to MAX_ROWS (2); RAW_VALUE, which it does not set, comes back as its declared length of zero bytes.
+				Assert.Equal(new object[] { 2.0, new byte[2], "ALICE", "BOB" }, caller.ListValues(proxyFile));
 			}
 			finally
 			{

@@ -112,7 +112,8 @@ namespace SAP.Connector
 		/// <summary>
 		/// System value to the proxy's type. CHAR values come without trailing blanks (the project's
 		/// discovery code stores function, parameter and structure names as they come) and never null;
-		/// NUMC values are zero-padded to their length.
+		/// NUMC values are zero-padded to their length. A value the system leaves unset is the type's
+		/// initial value: zero, or for RAW its length of zero bytes.
 		/// </summary>
 		private static object FromAbap(object value, Type type, RFCTYPE rfcType, int length)
 		{
@@ -154,7 +155,7 @@ namespace SAP.Connector
 				return (rfcType == RFCTYPE.RFCTYPE_CHAR) ? text.TrimEnd(' ') : text;
 			}
 			if (value == null || (value is string && ((string)value).Trim().Length == 0))
-				return type.IsValueType ? Activator.CreateInstance(type) : null;
+				return type.IsValueType ? Activator.CreateInstance(type) : (type == typeof(byte[]) ? new byte[length] : null);
 			return type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type);
 		}
 
