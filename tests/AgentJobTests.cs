@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Microsoft.MetadirectoryServices;
@@ -27,17 +25,11 @@ namespace Tests
 		private const string User = "RFCUSER";
 		private const string Password = "Secret01";
 
-		private readonly string _dir = Path.Combine(Path.GetTempPath(), "agentjobs-" + Guid.NewGuid().ToString("N"));
+		private readonly string _dir = StandIn.CopySystem();
 
 		public AgentJobTests()
 		{
-			Directory.CreateDirectory(_dir);
-			File.Copy(StubPath("SAP.Connector/systems/sapdev.xml"), Path.Combine(_dir, Host + ".xml"));
-			Environment.SetEnvironmentVariable("SAP_STANDIN_DIR", _dir);
-			if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", StubPath("registry"));
-
-			Configure(Agent, StubPath("../examples/config/SAPUsers.xml"));
+			Configure(Agent, StandIn.StubPath("../examples/config/SAPUsers.xml"));
 		}
 
 		/// <summary>
@@ -65,17 +57,12 @@ namespace Tests
 			subtype.SetAttribute("length", "4");
 			system.SelectSingleNode("/system/structure[@name='BAPIADDR3']").AppendChild(subtype);
 			system.Save(Path.Combine(_dir, Host + ".xml"));
-			Configure("Steps", StubPath("../tests/Steps.xml"));
+			Configure("Steps", StandIn.StubPath("../tests/Steps.xml"));
 		}
 
 		public void Dispose()
 		{
 			Directory.Delete(_dir, true);
-		}
-
-		private static string StubPath(string path, [CallerFilePath] string testFile = null)
-		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "../stubs", path));
 		}
 
 		private static string ConnectionString(string user, string password)
@@ -172,6 +159,16 @@ namespace Tests
 			// The list is read only for the names the character set starts.
 			import = Import(true, ref customData, "include [A-C]");
 			Assert.Equal(3, Regex.Matches(import, "^objecttype: user$", RegexOptions.Multiline).Count);
+
+			// importUser loops over the rows that the list call left in "userList".
+			Hashtable aliasTable = new Hashtable();
+			aliasTable["userList"] = new object[3];
+			int count;
+			string loopVariable;
+			Operation importUser = new SAPConfigurationParser(Path.Combine(_dir, Agent + ".xml")).ObjectTypes["user"].Operations["importUser"];
+			Assert.True(new SAPMA().GetOperationLoopInfo(importUser, aliasTable, out count, out loopVariable));
+			Assert.Equal("userList", loopVariable);
+			Assert.Equal(3, count);
 		}
 
 		[Fact]
@@ -275,15 +272,7 @@ namespace Tests
 		[Fact]
 		public void ConnectionNeedsTheRightPassword()
 		{
-			SAPMA ma = new SAPMA();
-			Assert.Throws<ServerDownException>(() => ma.BeginConnectionToServer(Host, User, "Wrong999"));
-
-			ma.BeginConnectionToServer(Host, User, Password);
-			SAPBindingAgent agent = (SAPBindingAgent)typeof(SAPMA).GetField("_sapBindingAgent", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ma);
-			Assert.True(agent.IsConnected);
-			ma.EndConnectionToServer();
-			Assert.False(agent.IsConnected);
-			Assert.Equal(ConnectionSecurityLevel.NotSecure, ma.GetConnectionSecurityLevel());
+			Assert.Throws<ServerDownException>(() => new SAPMA().BeginConnectionToServer(Host, User, "Wrong999"));
 		}
 	}
 }

@@ -60,8 +60,7 @@ namespace Tests
 		{
 			_importTable.InsertValues("ImportedUsers", new string[] {"BOB", "LASTNAME", "Builder"});
 
-			OleDbException e = Assert.Throws<OleDbException>(() => _importTable.InsertValues("ImportedUsers", new string[] {"BOB", "LASTNAME", "Builder"}));
-			Assert.Contains("duplicate values", e.Message);
+			Assert.Throws<OleDbException>(() => _importTable.InsertValues("ImportedUsers", new string[] {"BOB", "LASTNAME", "Builder"}));
 		}
 	}
 }

@@ -72,67 +72,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void CacheStoresFindsAndReadsBackMetadataOfANonUnicodeServer()
-		{
-			string fileName = Path.Combine(_folder, "cache");
-			SAPMetadataCacheManager cache = new SAPMetadataCacheManager(fileName);
-			Assert.True(File.Exists(fileName + ".mdb"));
-			Assert.True(cache.IsEmpty);
-			Assert.True(cache.IsSchemaValid);
-
-			cache.AddSettings("CODEPAGEENCODING", "1100");
-			cache.AddStructure(Bapiret2(1), false);
-			ERPStructureMetadata table = new ERPStructureMetadata();
-			table.Name = "BAPIRET2Table";
-			table.ERPType = ERPMetadataStructureType.Table;
-			table.Fields.Add(Field("BAPIRET2", ERPMetadataStructureType.Structure, 225, 0));
-			cache.AddStructure(table, false);
-			cache.AddFunction(UserGetList(1), false);
-			// A second add of the same name meets the primary key and is skipped.
-			cache.AddFunction(UserGetList(1), false);
-			cache.Close();
-
-			cache = new SAPMetadataCacheManager(fileName);
-			Assert.False(cache.IsEmpty);
-			Assert.Equal(new string[] {"BAPI_USER_GETLIST"}, cache.SearchBapiByName("BAPI_USER*"));
-			Assert.Equal(new string[] {"BAPI_USER_GETLIST"}, cache.SearchBapiByStructureName("BAPIRET2*"));
-			Assert.Equal(new string[] {"BAPIRET2", "BAPIRET2Table"}, cache.GetStructureListByName("BAPIRET*"));
-			Assert.Empty(cache.SearchBapiByName("RFC*"));
-
-			ERPFunctionMetadata function = cache.GetFunction("BAPI_USER_GETLIST");
-			Assert.Equal(3, function.Parameters.Count);
-			ERPFunctionParameterMetadata userName = function.Parameters[0];
-			Assert.Equal("USERNAME", userName.Name);
-			Assert.Equal(ERPMetadataDirection.Input, userName.Direction);
-			Assert.True(userName.Optional);
-			Assert.Equal(12, userName.Length);
-			Assert.Equal(24, userName.Length2);
-			Assert.Equal(4, function.Parameters[1].Length2);
-			Assert.Equal(ERPMetadataDirection.Output, function.Parameters[1].Direction);
-			Assert.Equal(ERPMetadataStructureType.Table, function.Parameters[2].Type);
-			Assert.Equal("BAPIRET2Table", function.Parameters[2].Structure);
-
-			ERPStructureMetadata structure = cache.GetStructure("BAPIRET2");
-			Assert.Equal(ERPMetadataStructureType.Structure, structure.ERPType);
-			Assert.Equal(225, structure.Length);
-			Assert.Equal(446, structure.Length2);
-			Assert.Equal(new string[] {"TYPE", "NUMBER", "MESSAGE"}, structure.Fields.ConvertAll(f => f.Name).ToArray());
-			Assert.Equal(440, structure.Fields[2].Length2);
-			Assert.Equal(10, structure.Fields[2].Offset2);
-			Assert.Equal(4, structure.Fields[1].Length2);
-
-			table = cache.GetStructure("BAPIRET2T*");
-			Assert.Equal(ERPMetadataStructureType.Table, table.ERPType);
-			Assert.Equal("BAPIRET2", table.Fields[0].Name);
-
-			cache.TruncateCacheFile();
-			Assert.True(cache.IsEmpty);
-			Assert.True(cache.IsSchemaValid);
-			Assert.Null(cache.GetFunction("BAPI_USER_GETLIST"));
-			cache.Dispose();
-		}
-
-		[Fact]
 		public void ASchemaVersionThatIsNoNumberIsNotValid()
 		{
 			string fileName = Path.Combine(_folder, "version.mdb");

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using Microsoft.MetadirectoryServices.ERP;
 using Xunit;
 
@@ -14,14 +12,7 @@ namespace Tests
 	{
 		public NetDateTimeManagerTests()
 		{
-			// Mono reads HKEY_LOCAL_MACHINE from MONO_REGISTRY_PATH at its first registry access.
-			if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
-				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryPath());
-		}
-
-		private static string RegistryPath([CallerFilePath] string testFile = null)
-		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(testFile), "../stubs/registry"));
+			StandIn.UseRegistry();
 		}
 
 		[Fact]

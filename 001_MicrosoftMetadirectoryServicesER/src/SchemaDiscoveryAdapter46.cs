@@ -1019,7 +1019,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 		public string[] SupportedVersions
 		{
-			get { return (string[])SUPPORTED_VERSIONS.Clone(); }
+			get { return SUPPORTED_VERSIONS; }
 		}
 		#endregion
 

@@ -23,18 +23,11 @@ namespace Microsoft.MetadirectoryServices.ERP
 		}
 
 		/// <summary>
-		/// Replaces the element of that name in place, or adds it when there is none.
+		/// Replaces the element of that name in place.
 		/// </summary>
 		protected void SetItem(string name, object item)
 		{
-			object current = _index[name];
-			if (current == null)
-			{
-				Add(name, item);
-				return;
-			}
-
-			List[List.IndexOf(current)] = item;
+			List[List.IndexOf(_index[name])] = item;
 			_index[name] = item;
 		}
 	}

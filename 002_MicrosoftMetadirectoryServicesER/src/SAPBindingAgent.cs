@@ -519,7 +519,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 		/// </summary>
 		private int GetParameterIndex(string parameterName)
 		{
-			if ((_bapiParameterIndexes == null) || (parameterName == null) || (_bapiParameterIndexes.Contains(parameterName) == false))
+			if ((_bapiParameterIndexes == null) || (_bapiParameterIndexes.Contains(parameterName) == false))
 			{
 				return -1;
 			}

@@ -103,8 +103,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			TimeZoneInfo zone = this;
 			SystemTime utcTime = SystemTime.FromDateTime(utc);
 			SystemTime localTime;
-			if (!NativeMethods.SystemTimeToTzSpecificLocalTime(ref zone, ref utcTime, out localTime))
-				throw new ArgumentOutOfRangeException("utc", utc, "Time cannot be converted to time zone " + Name);
+			NativeMethods.SystemTimeToTzSpecificLocalTime(ref zone, ref utcTime, out localTime);
 			return localTime.ToDateTime();
 		}
 	}

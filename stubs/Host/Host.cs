@@ -75,17 +75,18 @@ namespace Microsoft.MetadirectoryServices
 	public class Attrib
 	{
 		private ValueCollection _values = new ValueCollection();
-		private bool _isMultivalued;
 
 		public bool IsPresent
 		{
 			get { return _values.Count > 0; }
 		}
 
+		/// <summary>
+		/// The hosts here create single-valued attributes only.
+		/// </summary>
 		public bool IsMultivalued
 		{
-			get { return _isMultivalued; }
-			set { _isMultivalued = value; }
+			get { return false; }
 		}
 
 		public string Value
@@ -186,11 +187,6 @@ namespace Microsoft.MetadirectoryServices
 	public class AttributeDescriptionCollection : IEnumerable
 	{
 		private ArrayList _attributes = new ArrayList();
-
-		public void Add(string name)
-		{
-			_attributes.Add(new AttributeDescription(name));
-		}
 
 		public IEnumerator GetEnumerator()
 		{

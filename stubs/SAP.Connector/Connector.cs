@@ -118,9 +118,6 @@ namespace SAP.Connector
 	[Serializable]
 	public class RfcAbapException : Exception
 	{
-		public RfcAbapException() : base() {}
 		public RfcAbapException(string message) : base(message) {}
-		public RfcAbapException(string message, Exception innerException) : base(message, innerException) {}
-		protected RfcAbapException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) {}
 	}
 }

@@ -69,7 +69,6 @@ namespace SAP.Connector
 					foreach (XmlAttribute attribute in _data.DocumentElement["info"].Attributes)
 						info[attribute.Name] = attribute.Value;
 					result["RFCSI_EXPORT"] = info;
-					result["RFC_LOGIN_COMPLETE"] = "X";
 					break;
 				case "RFC_FUNCTION_SEARCH":
 					ArrayList functions = new ArrayList();
