@@ -250,31 +250,37 @@ namespace Tests
 			}
 		}
 
-		[Fact]
-		public void WrittenProxyAssemblyCallsTheUserList()
+		/// <summary>
+		/// Writes the proxy assembly name.dll for the downloaded user list and hands a caller in its
+		/// own application domain the file to call.
+		/// </summary>
+		private object CallWrittenProxy(string name, Func<ProxyCaller, string, object> call)
 		{
-			SAPBapiDiscoveryAgent agent = Downloaded();
 			ERPFunctionMetadata function;
 			ERPStructureMetadata[] structures;
-			agent.GetFunctionMetadataInfo("BAPI_USER_GETLIST", out function, out structures);
-
-			SAPMAILWriter writer = new SAPMAILWriter("UserProxy", "UserProxy");
+			Downloaded().GetFunctionMetadataInfo("BAPI_USER_GETLIST", out function, out structures);
+			SAPMAILWriter writer = new SAPMAILWriter(name, name);
 			writer.AddStructures(structures);
 			writer.AddFunction(function);
-			writer.Save("UserProxy.dll");
-			string proxyFile = Path.Combine(_dir, "UserProxy.dll");
-			File.Move("UserProxy.dll", proxyFile);
+			writer.Save(name + ".dll");
+			string proxyFile = Path.Combine(_dir, name + ".dll");
+			File.Move(name + ".dll", proxyFile);
 
 			AppDomain domain = AppDomain.CreateDomain("proxy", null, AppDomain.CurrentDomain.SetupInformation);
 			try
 			{
-				ProxyCaller caller = (ProxyCaller)domain.CreateInstanceAndUnwrap(typeof(ProxyCaller).Assembly.FullName, typeof(ProxyCaller).FullName);
-				Assert.Equal(new string[] { "ALICE", "BOB", "CAROL", "DAVE", "RFCUSER", "ROWS 5" }, caller.ListUsers(proxyFile));
+				return call((ProxyCaller)domain.CreateInstanceAndUnwrap(typeof(ProxyCaller).Assembly.FullName, typeof(ProxyCaller).FullName), proxyFile);
 			}
 			finally
 			{
 				AppDomain.Unload(domain);
 			}
+		}
+
+		[Fact]
+		public void WrittenProxyAssemblyCallsTheUserList()
+		{
+			Assert.Equal(new string[] { "ALICE", "BOB", "CAROL", "DAVE", "RFCUSER", "ROWS 5" }, (string[])CallWrittenProxy("UserProxy", (caller, file) => caller.ListUsers(file)));
 		}
 
 		[Fact]
@@ -287,27 +293,8 @@ namespace Tests
 				+ "<param name='ROWS' class='E' type='FLOAT' ref='ZUSMISC-ROWS' /><param name='RAW_VALUE' class='E' type='RAW' length='2' ref='ZUSMISC-RAW' />"
 				+ "<param name='USERLIST' class='T' structure='BAPIUSNAME' /></function>"
 				+ "<user USERNAME='RFCUSER' PASSWORD='Secret01' /><user USERNAME='ALICE' /><user USERNAME='BOB' /></system>");
-			ERPFunctionMetadata function;
-			ERPStructureMetadata[] structures;
-			Downloaded().GetFunctionMetadataInfo("BAPI_USER_GETLIST", out function, out structures);
-			SAPMAILWriter writer = new SAPMAILWriter("ValueProxy", "ValueProxy");
-			writer.AddStructures(structures);
-			writer.AddFunction(function);
-			writer.Save("ValueProxy.dll");
-			string proxyFile = Path.Combine(_dir, "ValueProxy.dll");
-			File.Move("ValueProxy.dll", proxyFile);
-
-			AppDomain domain = AppDomain.CreateDomain("proxy", null, AppDomain.CurrentDomain.SetupInformation);
-			try
-			{
-				ProxyCaller caller = (ProxyCaller)domain.CreateInstanceAndUnwrap(typeof(ProxyCaller).Assembly.FullName, typeof(ProxyCaller).FullName);
-				// The server cut the list to MAX_ROWS (2); RAW_VALUE, which it does not set, comes back as its declared length of zero bytes.
-				Assert.Equal(new object[] { 2.0, new byte[2], "ALICE", "BOB" }, caller.ListValues(proxyFile));
-			}
-			finally
-			{
-				AppDomain.Unload(domain);
-			}
+			// The server cut the list to MAX_ROWS (2); RAW_VALUE, which it does not set, comes back as its declared length of zero bytes.
+			Assert.Equal(new object[] { 2.0, new byte[2], "ALICE", "BOB" }, (object[])CallWrittenProxy("ValueProxy", (caller, file) => caller.ListValues(file)));
 		}
 	}
 }
