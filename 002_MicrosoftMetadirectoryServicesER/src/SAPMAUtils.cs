@@ -412,7 +412,6 @@ namespace Microsoft.MetadirectoryServices.ERP
             while (aliasParameterListEnumerator.MoveNext())
             {
 
-                string functionNameKey = (string)aliasParameterListEnumerator.Key;
                 ArrayList items = (ArrayList)aliasParameterListEnumerator.Value;
 
                 foreach (string val in items)
