@@ -370,7 +370,7 @@ namespace Microsoft.MetadirectoryServices.ERP
                     if (aliasRefNameWithDotProps.IndexOf(".") > 0)
                         ExtractObjectDotPropertyParts(aliasRefNameWithDotProps, out aliasInfoType, out aliasInfoTypeField);
 
-                    if (IsItemInAliasParametertList(alias, aliasKey, aliasInfoType) == true)
+                    if (IsItemInAliasParametertList(alias, aliasInfoType) == true)
                     {
                         removeQueue.Add(string.Format("{0}:{1}", aliasKey, aliasRefNameWithDotProps));
                     }
@@ -404,7 +404,7 @@ namespace Microsoft.MetadirectoryServices.ERP
         /// Looks for the item among the aliases of every function in the list, so the result does
         /// not depend on the Hashtable's order.
         /// </summary>
-        private static bool IsItemInAliasParametertList(Hashtable aliasParameterList, string funtionName, string itemKey)
+        private static bool IsItemInAliasParametertList(Hashtable aliasParameterList, string itemKey)
         {
             // get all the alias parameterlist
             IDictionaryEnumerator aliasParameterListEnumerator = aliasParameterList.GetEnumerator();
