@@ -45,17 +45,21 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// tests/Steps.xml as the agent "Steps", over a system whose BAPIADDR3 has a SUBTYPE field.
+		/// tests/Steps.xml as the agent "Steps", over a system whose BAPIADDR3 has a SUBTYPE field
+		/// and a DEC field ZROOMS.
 		/// </summary>
 		private void ConfigureSteps()
 		{
 			XmlDocument system = new XmlDocument();
 			system.Load(Path.Combine(_dir, Host + ".xml"));
-			XmlElement subtype = system.CreateElement("field");
-			subtype.SetAttribute("name", "SUBTYPE");
-			subtype.SetAttribute("type", "CHAR");
-			subtype.SetAttribute("length", "4");
-			system.SelectSingleNode("/system/structure[@name='BAPIADDR3']").AppendChild(subtype);
+			foreach (string[] declared in new string[][] { new string[] { "SUBTYPE", "CHAR", "4" }, new string[] { "ZROOMS", "DEC", "3" } })
+			{
+				XmlElement field = system.CreateElement("field");
+				field.SetAttribute("name", declared[0]);
+				field.SetAttribute("type", declared[1]);
+				field.SetAttribute("length", declared[2]);
+				system.SelectSingleNode("/system/structure[@name='BAPIADDR3']").AppendChild(field);
+			}
 			system.Save(Path.Combine(_dir, Host + ".xml"));
 			Configure("Steps", StandIn.StubPath("../tests/Steps.xml"));
 		}
@@ -205,6 +209,17 @@ namespace Tests
 			Assert.Contains("department: Alice", import);
 			Assert.Equal("Alice", StoredUser("BOB").GetAttribute("DEPARTMENT"));
 			Assert.Matches("^[0-9]{14}$", StoredUser("BOB").GetAttribute("TEL1_NUMBR"));
+
+			// "importUser" calls one function twice, its sub-operation refers to the current row (a
+			// structure, no loop), a property builds ADDRESS, and ZROOMS is a decimal.
+			import = Import(false, ref customData);
+			Assert.Equal(5, Regex.Matches(import, "^objecttype: user$", RegexOptions.Multiline).Count);
+			Assert.Equal(5, Regex.Matches(import, "^department: 0$", RegexOptions.Multiline).Count);
+			foreach (string user in new string[] { "RFCUSER", "ALICE", "BOB", "CAROL", "DAVE" })
+			{
+				Assert.Equal(user, StoredUser(user).GetAttribute("TEL1_NUMBR"));
+				Assert.Equal("Audit", StoredUser(user).GetAttribute("DEPARTMENT"));
+			}
 		}
 
 		[Fact]
@@ -228,6 +243,7 @@ namespace Tests
 			ma.SetPassword(Entry("ALICE", "Alice", "Archer"), "Changed2");
 			ma.EndConnectionToServer();
 			Assert.Equal("Changed2", StoredUser("ALICE").GetAttribute("PASSWORD"));
+			Assert.Equal(DateTime.UtcNow.ToString("yyyyMMdd"), StoredUser("ALICE").GetAttribute("TEL1_NUMBR"));
 		}
 
 		[Fact]

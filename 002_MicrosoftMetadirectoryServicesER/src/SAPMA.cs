@@ -123,6 +123,8 @@ namespace Microsoft.MetadirectoryServices.ERP
 				// "<type>.newPassword".
 				SetPasswordValueInTable(newPassword, objToProccess.Name, aliasTable);
 				SetAnchorValueToTable(csentry, aliasTable);
+				aliasTable["ma.currentRuntimeDate"] = _dateMgr.ToString();
+				aliasTable["ma.currentRuntimeDateTime"] = _dateTimeMgr.Format(_dateTimeFormat);
 				RunExportOperation(objToProccess, operationToProccess, aliasTable, new string[] { }, csentry);
 			}
 			catch (Exception ex)
@@ -1148,10 +1150,11 @@ namespace Microsoft.MetadirectoryServices.ERP
 						}
 					}
 
-					// Add throws when an operation refers to the same function twice, because the
-					// function name is the key.
-					FuncRefParamOrderMap.Add(currentOperationStepAsFuncRef.Name, funcRefOrderedParamList);
-					FuncRefAliasRefLookupTable.Add(currentOperationStepAsFuncRef.Name, funcRefAliasRefList);
+					// The step's position joins the function name in the key, so an operation may
+					// refer to the same function twice and both steps count.
+					string stepKey = string.Format("{0} {1}", currentOperationStepAsFuncRef.Name, FuncRefParamOrderMap.Count);
+					FuncRefParamOrderMap.Add(stepKey, funcRefOrderedParamList);
+					FuncRefAliasRefLookupTable.Add(stepKey, funcRefAliasRefList);
 
 				} //If OperationStep is FuncRef
 			} //ForEach OperationStep in Operation
@@ -1177,10 +1180,13 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 						//Check count and make it our loop count
 						Array loopingArray = aliasTable[loopVariableName] as Array;
-						// This assumes the object part holds an array; a missing alias or a single
-						// structure makes this line throw.
-						itemsCount = loopingArray.Length;
-						return true;
+						// Only an object part that holds an array makes a loop; a missing alias or a
+						// single structure does not.
+						if (loopingArray != null)
+						{
+							itemsCount = loopingArray.Length;
+							return true;
+						}
 					} //Dot Notation Loop Parameter
 					else if (aliasTable[refParam] is Array)
 					{
@@ -2646,8 +2652,12 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 			if (objectToPopulate != null)
 			{
-				//Using CSEntry as a data source, set SAP Structure properties to a value
-				SetStructurePropertiesFromCSEntry(ref objectToPopulate, csAttributeMappings, csentry, paramPropStructName);
+				//Using CSEntry as a data source, set SAP Structure properties to a value; an import
+				//step has no entry, so no attribute mapping applies.
+				if (csentry != null)
+				{
+					SetStructurePropertiesFromCSEntry(ref objectToPopulate, csAttributeMappings, csentry, paramPropStructName);
+				}
 
 				//Save Structure Specified by tebleName.
 				_sapBindingAgent.SetBapiParameterToObject(parameterStructName, objectToPopulate);

@@ -571,10 +571,10 @@ namespace Microsoft.MetadirectoryServices.ERP
             PropertyInfo[] props = targetObject.GetType().GetProperties();
 
             PropertyInfo propInfo = targetObject.GetType().GetProperty(propertyName);
-            // The property must be a string or the cast throws; a missing property yields an empty
-            // string.
+            // A number is given as text in the invariant culture; a missing property yields an
+            // empty string.
             if (propInfo != null)
-                return (string)propInfo.GetValue(targetObject, null);
+                return Convert.ToString(propInfo.GetValue(targetObject, null), System.Globalization.CultureInfo.InvariantCulture);
 
             return assignStruct;
         }
