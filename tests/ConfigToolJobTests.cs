@@ -92,6 +92,12 @@ namespace Tests
 			function.Parameters.Add(parameter);
 			agent.AddFunctionDef(function, true);
 			Assert.Empty(agent.GetStructureDefs("Z_ROWS_GET"));
+
+			// A load-balanced logon through the message server, its keys in lower case: the cache is named after R3NAME.
+			SAPBapiDiscoveryAgent messageServer = new SAPBapiDiscoveryAgent("mshost=sapdev r3name=DEV group=PUBLIC client=800 user=RFCUSER passwd=Secret01 lang=E");
+			Assert.EndsWith("BapiCache_DEV.mdb", messageServer.Filename);
+			messageServer.Filename = Path.Combine(_dir, "messageserver.mdb");
+			Assert.True(messageServer.DownloadAndCacheMetadata());
 		}
 
 		[Fact]
@@ -113,6 +119,7 @@ namespace Tests
 			SAPBapiDiscoveryAgent agent = Downloaded();
 
 			Assert.Equal(UserFunctions, Sorted(agent.SearchFunctionsByName("BAPI_USER*")));
+			Assert.Equal(new string[] { "BAPI_USER_GET_DETAIL" }, agent.SearchFunctionsByName("BAPI_USER_GE?_DETAIL"));
 			Assert.Equal(new string[] { "BAPI_USER_CHANGE", "BAPI_USER_CREATE1", "BAPI_USER_GET_DETAIL" }, Sorted(agent.SearchFunctionsByStructureName("BAPIADDR3")));
 		}
 

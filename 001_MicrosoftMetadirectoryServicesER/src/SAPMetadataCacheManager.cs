@@ -487,8 +487,8 @@ namespace Microsoft.MetadirectoryServices.ERP
             ArrayList list = new ArrayList();
 
             // The user's '*' wildcards become Jet '%' wildcards, and quotes are doubled so the
-            // pattern stays inside its SQL literal. '?' and '_' are passed to LIKE unchanged.
-            functionNamePattern = functionNamePattern.Replace(ASTERISK, "%");
+            // pattern stays inside its SQL literal. '?' becomes '_', and '_' is passed to LIKE unchanged.
+            functionNamePattern = functionNamePattern.Replace(ASTERISK, "%").Replace("?", "_");
 
             string getFunctionNames = string.Format(
                 @"select top {0} name 
@@ -531,7 +531,7 @@ namespace Microsoft.MetadirectoryServices.ERP
             string[] ret = new string[0];
             ArrayList list = new ArrayList();
 
-            structureNamePattern = structureNamePattern.Replace(ASTERISK, "%");
+            structureNamePattern = structureNamePattern.Replace(ASTERISK, "%").Replace("?", "_");
 
             string getFunctionNameByStructure = string.Format(
             @"SELECT DISTINCT TOP {0} Function_fk As Name 
@@ -668,7 +668,7 @@ namespace Microsoft.MetadirectoryServices.ERP
             string[] ret = new string[0];
             ArrayList list = new ArrayList();
 
-            structureNamePattern = structureNamePattern.Replace(ASTERISK, "%");
+            structureNamePattern = structureNamePattern.Replace(ASTERISK, "%").Replace("?", "_");
 
             string sqlCommandText = string.Format(
                 @"SELECT Top {0} Name 

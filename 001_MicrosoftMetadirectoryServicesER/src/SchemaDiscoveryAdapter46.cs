@@ -576,9 +576,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			{
 				foreach(string parseString in parseStringArray)
 				{
-					// Unlike the ASHOST check, this comparison is case sensitive: only an
-					// upper-case "R3NAME" token matches.
-					if (parseString.StartsWith("R3NAME"))
+					if (parseString.ToUpper().StartsWith("R3NAME"))
 					{
 						hostName = parseString.ToUpper();
 						break;

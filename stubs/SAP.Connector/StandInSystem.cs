@@ -37,12 +37,13 @@ namespace SAP.Connector
 			_data.Load(path);
 		}
 
-		/// <summary>Finds the system the connection string's ASHOST names and checks USER/PASSWD against its users.</summary>
+		/// <summary>Finds the system the connection string's ASHOST (else MSHOST) names and checks USER/PASSWD against its users.</summary>
 		public static StandInSystem Logon(string connectionString)
 		{
 			Hashtable settings = new Hashtable();
 			foreach (Match match in Regex.Matches(connectionString ?? string.Empty, @"(\w+)\s*=\s*(\S*)"))
 				settings[match.Groups[1].Value.ToUpper()] = match.Groups[2].Value;
+			settings["ASHOST"] = settings["ASHOST"] ?? settings["MSHOST"];
 			string path = Path.Combine(Environment.GetEnvironmentVariable("SAP_STANDIN_DIR") ?? string.Empty, settings["ASHOST"] + ".xml");
 			if (settings["ASHOST"] == null || !File.Exists(path))
 				throw new RfcAbapException("Partner '" + settings["ASHOST"] + "' not reached: no system data file " + path);
