@@ -345,14 +345,13 @@ namespace Microsoft.MetadirectoryServices.ERP
                             iLGenerator.Emit(OpCodes.Stind_I4);
                             break;
                         case RFCTYPE.RFCTYPE_BCD :
-                            iLGenerator.Emit(OpCodes.Unbox, typeof(decimal));
-                            iLGenerator.Emit(OpCodes.Ldobj, typeof(decimal));
-                            iLGenerator.Emit(OpCodes.Stobj, typeof(decimal));
-                            break;
                         case RFCTYPE.RFCTYPE_FLOAT :
-                            iLGenerator.Emit(OpCodes.Unbox, typeof(double));
-                            iLGenerator.Emit(OpCodes.Ldind_R8);
-                            iLGenerator.Emit(OpCodes.Stind_R8);
+                            // The result element is boxed as the parameter's own value type,
+                            // decimal or double, as the inputs are boxed above.
+                            Type valueType = GetTypeFromRfcType(targetModule, type, RFCINOUT.IN, null, structureNameSpace);
+                            iLGenerator.Emit(OpCodes.Unbox, valueType);
+                            iLGenerator.Emit(OpCodes.Ldobj, valueType);
+                            iLGenerator.Emit(OpCodes.Stobj, valueType);
                             break;
                         case RFCTYPE.RFCTYPE_BYTE :
                             iLGenerator.Emit(OpCodes.Castclass, typeof(byte[]));
