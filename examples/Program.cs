@@ -169,7 +169,8 @@ namespace Example
 
 		/// <summary>
 		/// The engine's export of entries from a file: each line is
-		/// "add|replace|delete objecttype attribute=value ...".
+		/// "add|replace|delete objecttype attribute=value ...". An attribute that the configuration's
+		/// schema declares multi-valued takes each value it is given on the line.
 		/// </summary>
 		static void Export(string inputFile)
 		{
@@ -185,18 +186,28 @@ namespace Example
 						continue;
 					}
 
-					CSEntry entry = new CSEntry(words[1]);
-					string[] changed = new string[words.Length - 2];
+					CSEntry entry = new CSEntry(words[1], MultivaluedAttributes(words[1]));
+					ArrayList changed = new ArrayList();
 					for (int i = 2; i < words.Length; i++)
 					{
 						string[] pair = words[i].Split(new char[] { '=' }, 2);
-						entry[pair[0]].Value = pair[1];
-						changed[i - 2] = pair[0];
+						if (entry[pair[0]].IsMultivalued)
+						{
+							entry[pair[0]].Values.Add(pair[1]);
+						}
+						else
+						{
+							entry[pair[0]].Value = pair[1];
+						}
+						if (!changed.Contains(pair[0]))
+						{
+							changed.Add(pair[0]);
+						}
 					}
 
 					try
 					{
-						agent.ExportEntry((ModificationType)Enum.Parse(typeof(ModificationType), words[0], true), changed, entry);
+						agent.ExportEntry((ModificationType)Enum.Parse(typeof(ModificationType), words[0], true), (string[])changed.ToArray(typeof(string)), entry);
 						Console.WriteLine("{0}: exported", line);
 					}
 					catch (Exception ex)
@@ -230,6 +241,18 @@ namespace Example
 			{
 				agent.EndConnectionToServer();
 			}
+		}
+
+		static string[] MultivaluedAttributes(string objectType)
+		{
+			XmlDocument config = new XmlDocument();
+			config.Load(Path.Combine(_extensions, AgentName + ".xml"));
+			ArrayList names = new ArrayList();
+			foreach (XmlAttribute name in config.SelectNodes("/config/csObjectTypes/csObjectType[@name='" + objectType + "']/schemaAttributes/schemaAttribute[@multivalue='true']/@name"))
+			{
+				names.Add(name.Value);
+			}
+			return (string[])names.ToArray(typeof(string));
 		}
 
 		static string AnchorAttribute()

@@ -128,9 +128,9 @@ namespace Tests
 			return types;
 		}
 
-		private static CSEntry Entry(string userName, string firstName, string lastName)
+		private static CSEntry Entry(string userName, string firstName, string lastName, params string[] multivaluedAttributes)
 		{
-			CSEntry entry = new CSEntry("user");
+			CSEntry entry = new CSEntry("user", multivaluedAttributes);
 			entry["userName"].Value = userName;
 			entry["firstName"].Value = firstName;
 			entry["lastName"].Value = lastName;
@@ -158,6 +158,9 @@ namespace Tests
 			XmlElement alice = StoredUser("ALICE");
 			Assert.Contains("firstName: " + alice.GetAttribute("FIRSTNAME"), import);
 			Assert.Contains("email: " + alice.GetAttribute("E_MAIL"), import);
+			// ALICE's two activity groups are values of the multi-valued roles; the others have none.
+			Assert.Equal(2, Regex.Matches(import, "^roles: ", RegexOptions.Multiline).Count);
+			Assert.Contains("roles: Z_FINANCE" + Environment.NewLine + "roles: Z_REPORTS" + Environment.NewLine + "userName: ALICE", import);
 			Assert.Contains("import-lastRunDate", customData);
 
 			// The list is read only for the names the character set starts.
@@ -228,10 +231,15 @@ namespace Tests
 			ConfigureSteps();
 			SAPMA ma = new SAPMA();
 			ma.BeginExport(Host, User, Password, Parameters(), Types());
-			CSEntry erin = Entry("ERIN", "Erin", "Evans");
+			// Two values of the multi-valued roles give two rows; department is left single-valued
+			// here, so that "add" maps it by its subtype.
+			CSEntry erin = Entry("ERIN", "Erin", "Evans", "roles");
 			erin["department"].Value = "Sales";
-			ma.ExportEntry(ModificationType.Add, new string[] { "department", "userName" }, erin);
+			erin["roles"].Values.Add("Z_SALES");
+			erin["roles"].Values.Add("Z_HR");
+			ma.ExportEntry(ModificationType.Add, new string[] { "department", "userName", "roles" }, erin);
 			Assert.Equal("Sales", StoredUser("ERIN").GetAttribute("DEPARTMENT"));
+			Assert.Equal("<actgroup AGR_NAME=\"Z_SALES\" /><actgroup AGR_NAME=\"Z_HR\" />", StoredUser("ERIN").InnerXml);
 
 			ma.ExportEntry(ModificationType.Replace, new string[0], Entry("BOB", "Bob", "Baker"));
 			Assert.Equal("Audit", StoredUser("BOB").GetAttribute("DEPARTMENT"));

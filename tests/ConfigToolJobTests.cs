@@ -16,7 +16,7 @@ namespace Tests
 	public class ConfigToolJobTests : IDisposable
 	{
 		private const string ConnectionString = "ASHOST=sapdev SYSNR=00 CLIENT=800 USER=RFCUSER PASSWD=Secret01 LANG=E";
-		private static readonly string[] UserFunctions = { "BAPI_USER_CHANGE", "BAPI_USER_CREATE1", "BAPI_USER_DELETE", "BAPI_USER_GETLIST", "BAPI_USER_GET_DETAIL" };
+		private static readonly string[] UserFunctions = { "BAPI_USER_ACTGROUPS_ASSIGN", "BAPI_USER_CHANGE", "BAPI_USER_CREATE1", "BAPI_USER_DELETE", "BAPI_USER_GETLIST", "BAPI_USER_GET_DETAIL" };
 
 		private readonly string _dir = StandIn.CopySystem();
 
@@ -60,14 +60,14 @@ namespace Tests
 			agent.Filter = "BAPI_USER*";
 			ArrayList events = new ArrayList();
 			agent.OnBeginMetadataCaching += delegate(object sender, int count) { events.Add("begin " + count); };
-			agent.OnMetadataCachingProgress += delegate(object sender, float percentage, ref bool cancelled) { events.Add("progress " + percentage); };
+			agent.OnMetadataCachingProgress += delegate(object sender, float percentage, ref bool cancelled) { events.Add("progress " + percentage.ToString("0")); };
 			agent.OnEndMetadataCaching += delegate(object sender, EventArgs e) { events.Add("end"); };
 
 			Assert.True(agent.DownloadAndCacheMetadata());
 
-			Assert.Equal(new object[] { "begin 0", "begin 5", "progress 20", "progress 40", "progress 60", "progress 80", "progress 100", "end" }, events.ToArray());
+			Assert.Equal(new object[] { "begin 0", "begin 6", "progress 17", "progress 33", "progress 50", "progress 67", "progress 83", "progress 100", "end" }, events.ToArray());
 			SAPMetadataCacheManager cache = new SAPMetadataCacheManager(agent.Filename);
-			Assert.Equal(new string[] { "BAPIADDR3", "BAPIPWD", "BAPIRET2", "BAPIRET2Table", "BAPIUSNAME", "BAPIUSNAMETable" }, Sorted(cache.GetStructureListByName("BAPI*")));
+			Assert.Equal(new string[] { "BAPIADDR3", "BAPIAGR", "BAPIAGRTable", "BAPIPWD", "BAPIRET2", "BAPIRET2Table", "BAPIUSNAME", "BAPIUSNAMETable" }, Sorted(cache.GetStructureListByName("BAPI*")));
 			Assert.Equal("DEV", cache.GetSettings("SYSTEMID"));
 			Assert.Equal("46C", cache.GetSettings("SYSTEMRELEASE"));
 		}
@@ -159,7 +159,7 @@ namespace Tests
 			ArrayList structureDefs = new ArrayList();
 			foreach (StructureDef structureDef in agent.GetStructureDefs("BAPI_USER_GET_DETAIL"))
 				structureDefs.Add(structureDef.Name + " " + structureDef.Fields.Count);
-			Assert.Equal(new object[] { "BAPIADDR3 6", "BAPIRET2Table 1", "BAPIRET2 4" }, structureDefs.ToArray());
+			Assert.Equal(new object[] { "BAPIADDR3 6", "BAPIAGRTable 1", "BAPIAGR 1", "BAPIRET2Table 1", "BAPIRET2 4" }, structureDefs.ToArray());
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 // Stand-in for the synchronization engine that loads the management agent (namespace
 // Microsoft.MetadirectoryServices): the types SAPMA is called with, as plain classes that a
-// host program (the example, the tests) creates. The engine itself is not rebuilt.
+// host program (the example, the tests) creates; the host names an entry's multi-valued attributes
+// as its schema declares them. The engine itself is not rebuilt.
 using System;
 using System.Collections;
 
@@ -75,6 +76,12 @@ namespace Microsoft.MetadirectoryServices
 	public class Attrib
 	{
 		private ValueCollection _values = new ValueCollection();
+		private bool _multivalued;
+
+		public Attrib(bool multivalued)
+		{
+			_multivalued = multivalued;
+		}
 
 		public bool IsPresent
 		{
@@ -82,11 +89,11 @@ namespace Microsoft.MetadirectoryServices
 		}
 
 		/// <summary>
-		/// The hosts here create single-valued attributes only.
+		/// As the entry's host declared the attribute; Values takes each of its values.
 		/// </summary>
 		public bool IsMultivalued
 		{
-			get { return false; }
+			get { return _multivalued; }
 		}
 
 		public string Value
@@ -114,16 +121,19 @@ namespace Microsoft.MetadirectoryServices
 	}
 
 	/// <summary>
-	/// A connector space entry: its object type and attributes by name.
+	/// A connector space entry: its object type and attributes by name; the attributes named
+	/// when it is created are multi-valued.
 	/// </summary>
 	public class CSEntry
 	{
 		private string _objectType;
 		private Hashtable _attributes = new Hashtable();
+		private ArrayList _multivaluedAttributes;
 
-		public CSEntry(string objectType)
+		public CSEntry(string objectType, params string[] multivaluedAttributes)
 		{
 			_objectType = objectType;
+			_multivaluedAttributes = new ArrayList(multivaluedAttributes);
 		}
 
 		public string ObjectType
@@ -138,7 +148,7 @@ namespace Microsoft.MetadirectoryServices
 				Attrib attribute = (Attrib)_attributes[attributeName];
 				if (attribute == null)
 				{
-					attribute = new Attrib();
+					attribute = new Attrib(_multivaluedAttributes.Contains(attributeName));
 					_attributes[attributeName] = attribute;
 				}
 

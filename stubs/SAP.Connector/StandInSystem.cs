@@ -112,6 +112,22 @@ namespace SAP.Connector
 					if (user == null)
 						messages.Add(Message("E", "124", "User " + userName + " does not exist"));
 					result["ADDRESS"] = Structure("BAPIADDR3", Attributes(user));
+					ArrayList groups = new ArrayList();
+					foreach (XmlElement group in _data.SelectNodes("/system/user[@USERNAME='" + userName.Replace("'", "") + "']/actgroup"))
+						groups.Add(Structure("BAPIAGR", Attributes(group)));
+					result["ACTIVITYGROUPS"] = groups;
+					break;
+				case "BAPI_USER_ACTGROUPS_ASSIGN":
+					if (user == null)
+					{
+						messages.Add(Message("E", "124", "User " + userName + " does not exist"));
+						break;
+					}
+					user.InnerXml = string.Empty;
+					foreach (Hashtable row in (imports["ACTIVITYGROUPS"] as ArrayList) ?? new ArrayList())
+						((XmlElement)user.AppendChild(_data.CreateElement("actgroup"))).SetAttribute("AGR_NAME", Text(row["AGR_NAME"]).Trim());
+					ChangeUser(user, imports);
+					messages.Add(Message("S", "048", "Activity groups of user " + userName + " assigned"));
 					break;
 				case "BAPI_USER_CREATE1":
 					if (user != null)
