@@ -174,6 +174,8 @@ namespace Example
 		/// </summary>
 		static void Export(string inputFile)
 		{
+			XmlDocument config = new XmlDocument();
+			config.Load(Path.Combine(_extensions, AgentName + ".xml"));
 			IMAExtensibleCallExport agent = new SAPMA();
 			agent.BeginExport(Host, User, Password, Parameters(), Types());
 			try
@@ -186,7 +188,7 @@ namespace Example
 						continue;
 					}
 
-					CSEntry entry = new CSEntry(words[1], MultivaluedAttributes(words[1]));
+					CSEntry entry = new CSEntry(words[1], MultivaluedAttributes(config, words[1]));
 					ArrayList changed = new ArrayList();
 					for (int i = 2; i < words.Length; i++)
 					{
@@ -243,10 +245,8 @@ namespace Example
 			}
 		}
 
-		static string[] MultivaluedAttributes(string objectType)
+		static string[] MultivaluedAttributes(XmlDocument config, string objectType)
 		{
-			XmlDocument config = new XmlDocument();
-			config.Load(Path.Combine(_extensions, AgentName + ".xml"));
 			ArrayList names = new ArrayList();
 			foreach (XmlAttribute name in config.SelectNodes("/config/csObjectTypes/csObjectType[@name='" + objectType + "']/schemaAttributes/schemaAttribute[@multivalue='true']/@name"))
 			{

@@ -113,8 +113,11 @@ namespace SAP.Connector
 						messages.Add(Message("E", "124", "User " + userName + " does not exist"));
 					result["ADDRESS"] = Structure("BAPIADDR3", Attributes(user));
 					ArrayList groups = new ArrayList();
-					foreach (XmlElement group in _data.SelectNodes("/system/user[@USERNAME='" + userName.Replace("'", "") + "']/actgroup"))
-						groups.Add(Structure("BAPIAGR", Attributes(group)));
+					if (user != null)
+					{
+						foreach (XmlElement group in user.SelectNodes("actgroup"))
+							groups.Add(Structure("BAPIAGR", Attributes(group)));
+					}
 					result["ACTIVITYGROUPS"] = groups;
 					break;
 				case "BAPI_USER_ACTGROUPS_ASSIGN":
