@@ -255,17 +255,45 @@ namespace Tests
 					values.Add(row.GetType().GetProperty("USERNAME").GetValue(row, null));
 				return values.ToArray();
 			}
+
+			/// <summary>Calls RefProxy's user list with MAX_ROWS 2 by reference; gives back ROWS.</summary>
+			public object ListByReference(string assemblyFile)
+			{
+				Assembly proxyAssembly = Assembly.LoadFrom(assemblyFile);
+				string ns = "Microsoft.MetadirectoryServices.ERP.";
+				SAPClient proxy = (SAPClient)Activator.CreateInstance(proxyAssembly.GetType(ns + "RefProxy"), ConnectionString);
+				object[] arguments = { 2, "", 0, Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIUSNAMETable")), Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIRET2Table")) };
+				proxy.GetType().GetMethod("BAPI_USER_GETLIST").Invoke(proxy, arguments);
+				return arguments[2];
+			}
+
+			/// <summary>Calls TableProxy's activity group assignment for BOB with the one group Z_TEST.</summary>
+			public object AssignGroup(string assemblyFile)
+			{
+				Assembly proxyAssembly = Assembly.LoadFrom(assemblyFile);
+				string ns = "Microsoft.MetadirectoryServices.ERP.";
+				SAPClient proxy = (SAPClient)Activator.CreateInstance(proxyAssembly.GetType(ns + "TableProxy"), ConnectionString);
+				SAPTable groups = (SAPTable)Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIAGRTable"));
+				object group = Activator.CreateInstance(groups.GetElementType());
+				group.GetType().GetProperty("AGR_NAME").SetValue(group, "Z_TEST", null);
+				((IList)groups).Add(group);
+				object[] arguments = { "BOB", groups, Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIRET2Table")) };
+				proxy.GetType().GetMethod("BAPI_USER_ACTGROUPS_ASSIGN").Invoke(proxy, arguments);
+				return null;
+			}
 		}
 
 		/// <summary>
-		/// Writes the proxy assembly name.dll for the downloaded user list and hands a caller in its
-		/// own application domain the file to call.
+		/// Writes the proxy assembly name.dll for a downloaded function (the user list unless named,
+		/// changed as given) and hands a caller in its own application domain the file to call.
 		/// </summary>
-		private object CallWrittenProxy(string name, Func<ProxyCaller, string, object> call)
+		private object CallWrittenProxy(string name, Func<ProxyCaller, string, object> call, string functionName = "BAPI_USER_GETLIST", Action<ERPFunctionMetadata> change = null)
 		{
 			ERPFunctionMetadata function;
 			ERPStructureMetadata[] structures;
-			Downloaded().GetFunctionMetadataInfo("BAPI_USER_GETLIST", out function, out structures);
+			Downloaded().GetFunctionMetadataInfo(functionName, out function, out structures);
+			if (change != null)
+				change(function);
 			SAPMAILWriter writer = new SAPMAILWriter(name, name);
 			writer.AddStructures(structures);
 			writer.AddFunction(function);
@@ -302,6 +330,16 @@ namespace Tests
 				+ "<user USERNAME='RFCUSER' PASSWORD='Secret01' /><user USERNAME='ALICE' /><user USERNAME='BOB' /></system>");
 			// The server cut the list to MAX_ROWS (2); RAW_VALUE, which it does not set, comes back as its declared length of zero bytes.
 			Assert.Equal(new object[] { 2.0, new byte[2], "ALICE", "BOB" }, (object[])CallWrittenProxy("ValueProxy", (caller, file) => caller.ListValues(file)));
+		}
+
+		[Fact]
+		public void WrittenProxyReadsInoutScalarsAndInputTablesThroughTheirReferences()
+		{
+			// MAX_ROWS, an integer, made INOUT: the server cuts the list to its value, 2.
+			Assert.Equal(2, CallWrittenProxy("RefProxy", (caller, file) => caller.ListByReference(file), "BAPI_USER_GETLIST", function => function.Parameters[0].Direction = ERPMetadataDirection.InputOutput));
+			// ACTIVITYGROUPS made an IN table: the server assigns its row.
+			CallWrittenProxy("TableProxy", (caller, file) => caller.AssignGroup(file), "BAPI_USER_ACTGROUPS_ASSIGN", function => function.Parameters[1].Direction = ERPMetadataDirection.Input);
+			Assert.Contains("<actgroup AGR_NAME=\"Z_TEST\" />", File.ReadAllText(Path.Combine(_dir, "sapdev.xml")));
 		}
 	}
 }

@@ -264,12 +264,17 @@ namespace Microsoft.MetadirectoryServices.ERP
 					iLGenerator.Emit(OpCodes.Ldc_I4, parametersCount);
 					// variable for parameter (from 0 with 0 reserved to *this)
 					iLGenerator.Emit(OpCodes.Ldarg, i+1);
-					// An INOUT argument is a managed reference, so the current value is read
-					// through it before being stored. Ldind_Ref reads an object reference.
-					if (direction == RFCINOUT.INOUT)
+					// An INOUT argument, and a table argument of any direction, is a managed
+					// reference, so the current value is read through it before being stored:
+					// Ldobj reads a value type, Ldind_Ref an object reference.
+					if ((direction == RFCINOUT.INOUT) || (RFCTYPE.RFCTYPE_ITAB == type))
 					{
-						//if this is a inout parameter - get the actual value (pointer)
-						iLGenerator.Emit(OpCodes.Ldind_Ref);
+						//if this is a inout or table parameter - get the actual value (pointer)
+						Type argumentType = GetTypeFromRfcType(targetModule, type, direction, rfcParameter.Structure, structureNameSpace).GetElementType();
+						if (argumentType.IsValueType)
+							iLGenerator.Emit(OpCodes.Ldobj, argumentType);
+						else
+							iLGenerator.Emit(OpCodes.Ldind_Ref);
 
 					}
                     // Value-type inputs are boxed as their own type: int, decimal (BCD) or double (FLOAT).

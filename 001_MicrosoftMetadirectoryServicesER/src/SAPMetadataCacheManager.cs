@@ -118,6 +118,8 @@ namespace Microsoft.MetadirectoryServices.ERP
                 _dbConnection.Open();
 
                 _cacheFileName = cacheFileName;
+                // The encoding setting belongs to this file, so it is read again.
+                _sapSrverEncoding = 0;
                 ret = true;
             }
             catch(OleDbException e)
@@ -495,8 +497,8 @@ namespace Microsoft.MetadirectoryServices.ERP
                 FROM MetaFunctions 
                 WHERE name LIKE '{1}';",_maximumRowCount.ToString(),EscapeSqlText(functionNamePattern));
             
-            // DbGetDataReader returns null when the query fails, so a failed query throws at
-            // dr.Read instead of returning an empty result.
+            // A failed query throws its OleDbException from DbGetDataReader instead of returning
+            // an empty result.
             OleDbDataReader dr = DbGetDataReader(getFunctionNames);
 
             try
@@ -971,7 +973,7 @@ namespace Microsoft.MetadirectoryServices.ERP
             }
             catch(OleDbException ex)
             {
-                dr = null;
+                throw;
             }
 
             return dr;
@@ -1304,7 +1306,8 @@ namespace Microsoft.MetadirectoryServices.ERP
         }
 
         /// <summary>
-        /// The encoding is read once from the CODEPAGEENCODING setting and kept for later calls.
+        /// The encoding is read once from the CODEPAGEENCODING setting and kept for later calls on
+        /// the same file.
         /// Code pages 1200 and 1201 count as Unicode. If the setting is missing, Convert.ToInt32 of
         /// an empty string throws, so this setting must be stored before any function or structure
         /// is added.
