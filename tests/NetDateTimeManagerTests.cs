@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using Microsoft.MetadirectoryServices.ERP;
 using Xunit;
 
@@ -32,6 +33,16 @@ namespace Tests
 			manager.AdjustForDaylightSavingsTime = false;
 
 			Assert.Equal("202407151300", manager.Convert(new DateTime(2024, 7, 15, 12, 0, 0, DateTimeKind.Utc)).ToString(manager.DateTimeFormat));
+		}
+
+		[Fact]
+		public void TimesEqualButForMillisecondsFindTheSameKey()
+		{
+			SystemTime time = SystemTime.FromDateTime(new DateTime(2024, 1, 15, 12, 0, 0, 100));
+			Hashtable times = new Hashtable();
+			times[time] = "noon";
+			time.Millisecond = 900;
+			Assert.Equal("noon", times[time]);
 		}
 
 		[Fact]

@@ -118,11 +118,11 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 
         /// <summary>
-        /// Uses the default value-type hash rather than the fields compared in Equals.
+        /// Hashes the fields compared in Equals, so times equal but for milliseconds hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ((((Year * 13 + Month) * 32 + Day) * 24 + Hour) * 60 + Minute) * 60 + Second;
         }
         #endregion
     }
