@@ -190,9 +190,8 @@ namespace Microsoft.MetadirectoryServices.ERP
 				return retValue;
 
 
-			// The check looks for the name attribute but reads the value attribute; an item that
-			// has a name but no value attribute throws NullReferenceException.
-			if ((currentNode as XmlElement).HasAttribute(ATTRIBUTE_ITEM_NAME))
+			// An item without a value attribute gives the empty string.
+			if ((currentNode as XmlElement).HasAttribute(ATTRIBUTE_ITEM_VALUE))
 				retValue = currentNode.Attributes[ATTRIBUTE_ITEM_VALUE].Value;
 	
 			return retValue;
