@@ -29,11 +29,12 @@ namespace Microsoft.MetadirectoryServices.ERP
 				throw new ArgumentNullException("resname");
 
 			// Trailing whitespace in the name is removed before lookup. A missing resource returns
-			// null, and the Replace that follows then throws.
+			// null, as the inner manager does.
 			string returnValue = _resourceManager.GetString(resname.TrimEnd(null));
 
 			//replace "\n" to actual ("\"+"n") newline delimitier
-			returnValue = returnValue.Replace("\\n", "\n");
+			if (returnValue != null)
+				returnValue = returnValue.Replace("\\n", "\n");
 
 			return returnValue;
 		}
