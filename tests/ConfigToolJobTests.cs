@@ -227,12 +227,25 @@ namespace Tests
 		/// </summary>
 		private class ProxyCaller : MarshalByRefObject
 		{
+			private Assembly _proxyAssembly;
+
+			/// <summary>Loads the written assembly and creates its proxy class with the test's connection string.</summary>
+			private SAPClient Proxy(string assemblyFile, string className)
+			{
+				_proxyAssembly = Assembly.LoadFrom(assemblyFile);
+				return (SAPClient)New(className, ConnectionString);
+			}
+
+			/// <summary>A new instance of a type of the written assembly.</summary>
+			private object New(string typeName, params object[] arguments)
+			{
+				return Activator.CreateInstance(_proxyAssembly.GetType("Microsoft.MetadirectoryServices.ERP." + typeName), arguments);
+			}
+
 			public string[] ListUsers(string assemblyFile)
 			{
-				Assembly proxyAssembly = Assembly.LoadFrom(assemblyFile);
-				string ns = "Microsoft.MetadirectoryServices.ERP.";
-				SAPClient proxy = (SAPClient)Activator.CreateInstance(proxyAssembly.GetType(ns + "UserProxy"), ConnectionString);
-				object[] arguments = { 0, "", 0, Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIUSNAMETable")), Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIRET2Table")) };
+				SAPClient proxy = Proxy(assemblyFile, "UserProxy");
+				object[] arguments = { 0, "", 0, New("BAPIUSNAMETable"), New("BAPIRET2Table") };
 				proxy.GetType().GetMethod("BAPI_USER_GETLIST").Invoke(proxy, arguments);
 
 				ArrayList users = new ArrayList();
@@ -245,10 +258,8 @@ namespace Tests
 			/// <summary>Calls ValueProxy's user list with MAX_ROWS 2; gives back ROWS, RAW_VALUE and the user names.</summary>
 			public object[] ListValues(string assemblyFile)
 			{
-				Assembly proxyAssembly = Assembly.LoadFrom(assemblyFile);
-				string ns = "Microsoft.MetadirectoryServices.ERP.";
-				SAPClient proxy = (SAPClient)Activator.CreateInstance(proxyAssembly.GetType(ns + "ValueProxy"), ConnectionString);
-				object[] arguments = { 2m, 0.0, null, Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIUSNAMETable")) };
+				SAPClient proxy = Proxy(assemblyFile, "ValueProxy");
+				object[] arguments = { 2m, 0.0, null, New("BAPIUSNAMETable") };
 				proxy.GetType().GetMethod("BAPI_USER_GETLIST").Invoke(proxy, arguments);
 				ArrayList values = new ArrayList(new object[] { arguments[1], arguments[2] });
 				foreach (object row in (SAPTable)arguments[3])
@@ -259,10 +270,8 @@ namespace Tests
 			/// <summary>Calls RefProxy's user list with MAX_ROWS 2 by reference; gives back ROWS.</summary>
 			public object ListByReference(string assemblyFile)
 			{
-				Assembly proxyAssembly = Assembly.LoadFrom(assemblyFile);
-				string ns = "Microsoft.MetadirectoryServices.ERP.";
-				SAPClient proxy = (SAPClient)Activator.CreateInstance(proxyAssembly.GetType(ns + "RefProxy"), ConnectionString);
-				object[] arguments = { 2, "", 0, Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIUSNAMETable")), Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIRET2Table")) };
+				SAPClient proxy = Proxy(assemblyFile, "RefProxy");
+				object[] arguments = { 2, "", 0, New("BAPIUSNAMETable"), New("BAPIRET2Table") };
 				proxy.GetType().GetMethod("BAPI_USER_GETLIST").Invoke(proxy, arguments);
 				return arguments[2];
 			}
@@ -270,14 +279,12 @@ namespace Tests
 			/// <summary>Calls TableProxy's activity group assignment for BOB with the one group Z_TEST.</summary>
 			public object AssignGroup(string assemblyFile)
 			{
-				Assembly proxyAssembly = Assembly.LoadFrom(assemblyFile);
-				string ns = "Microsoft.MetadirectoryServices.ERP.";
-				SAPClient proxy = (SAPClient)Activator.CreateInstance(proxyAssembly.GetType(ns + "TableProxy"), ConnectionString);
-				SAPTable groups = (SAPTable)Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIAGRTable"));
+				SAPClient proxy = Proxy(assemblyFile, "TableProxy");
+				SAPTable groups = (SAPTable)New("BAPIAGRTable");
 				object group = Activator.CreateInstance(groups.GetElementType());
 				group.GetType().GetProperty("AGR_NAME").SetValue(group, "Z_TEST", null);
 				((IList)groups).Add(group);
-				object[] arguments = { "BOB", groups, Activator.CreateInstance(proxyAssembly.GetType(ns + "BAPIRET2Table")) };
+				object[] arguments = { "BOB", groups, New("BAPIRET2Table") };
 				proxy.GetType().GetMethod("BAPI_USER_ACTGROUPS_ASSIGN").Invoke(proxy, arguments);
 				return null;
 			}
