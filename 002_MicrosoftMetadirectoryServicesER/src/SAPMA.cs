@@ -373,10 +373,10 @@ namespace Microsoft.MetadirectoryServices.ERP
 		{
 			try
 			{
-				// Unlike the other entry points, this checks the parameters before copying the
-				// password, so a null password throws before a copy is made.
-				ValidateConnectionParameters(connectTo, user, password);
+				// The password is copied before the parameters are checked, so the finally block
+				// zeroes this copy and not the caller's string.
 				password = string.Copy(password);
+				ValidateConnectionParameters(connectTo, user, password);
 				_configParser = new SAPConfigurationParser(_maConfigurationPath);
 				// The date aliases of the password steps use the server's formats and time zone,
 				// as in export.
