@@ -61,7 +61,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			//Define method, with parameter as defined by the template: e.g.: Sapfunction(ref SomeStruct[] ref returnTable) 
             MethodBuilder methodBuilder = proxyClass.DefineMethod(
                 functionInfo.Name,
-                MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask,
+                MethodAttributes.Public | MethodAttributes.Virtual | MethodAttributes.HideBySig | MethodAttributes.NewSlot,
                 typeof(void), 
                 parameterTypes);
 			// Adds the atributes of the SAPFunction call
@@ -384,9 +384,9 @@ namespace Microsoft.MetadirectoryServices.ERP
 								typeName+="Table";
 							}
 							
-							Type structType = targetModule.GetType(typeName);
+							Type tableType = targetModule.GetType(typeName);
 
-							iLGenerator.Emit(OpCodes.Castclass, structType);
+							iLGenerator.Emit(OpCodes.Castclass, tableType);
 							iLGenerator.Emit(OpCodes.Stind_Ref);
 							break;
 					}
@@ -445,9 +445,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 						tableName+="Table";
 					}
 					// Table parameters are always by-reference, whatever their direction.
-					Type paramType = targetModule.GetType(tableName+"&");
-					
-					return  paramType;
+					return targetModule.GetType(tableName+"&");
 				default :
 					// Any RFC type not listed above becomes a string parameter passed by value.
 					result = typeof(string);

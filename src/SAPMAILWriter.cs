@@ -47,18 +47,16 @@ namespace Microsoft.MetadirectoryServices.ERP
             string strMName = assemblyName;
             string strFSpec = strMName + ".dll";
 
-            string cName = className;
-
-            AssemblyName muledAsmName = new AssemblyName();
-            muledAsmName.Name = assemblyName;
+            AssemblyName proxyAssemblyName = new AssemblyName();
+            proxyAssemblyName.Name = assemblyName;
             AppDomain thisDomain = System.Threading.Thread.GetDomain();
             // RunAndSave lets the types be used in this process and also written to disk by Save.
-            this._bapiProxyAssembly = thisDomain.DefineDynamicAssembly(muledAsmName, AssemblyBuilderAccess.RunAndSave);
+            this._bapiProxyAssembly = thisDomain.DefineDynamicAssembly(proxyAssemblyName, AssemblyBuilderAccess.RunAndSave);
             this._bapiProxyModule = this._bapiProxyAssembly.DefineDynamicModule(strMName, strFSpec);
 
             // The proxy class, structures and tables all share this class's own namespace, so the
             // type lookups by "<namespace>.<name>" line up.
-            this._bapiProxyClass = SAPFunctionILGenerator.CreateProxyClassType(this._bapiProxyModule, cName, this.GetDefaultNameSpace());
+            this._bapiProxyClass = SAPFunctionILGenerator.CreateProxyClassType(this._bapiProxyModule, className, this.GetDefaultNameSpace());
         }
         #endregion
 

@@ -51,8 +51,7 @@ namespace Microsoft.MetadirectoryServices.ERP {
 		[RfcMethodAttribute(AbapName="RFC_GET_STRUCTURE_DEFINITION")]
 		public virtual void Rfc_Get_Structure_Definition([XmlElement("TABNAME", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="TABNAME", RfcType=RFCTYPE.RFCTYPE_CHAR, Optional=false, Direction=RFCINOUT.IN, Length=30, Length2=60)] string Tabname, [XmlElement("TABLENGTH", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="TABLENGTH", RfcType=RFCTYPE.RFCTYPE_INT, Optional=true, Direction=RFCINOUT.OUT, Length=4, Length2=4)] out int Tablength, [RfcParameterAttribute(AbapName="FIELDS", RfcType=RFCTYPE.RFCTYPE_TABLE, Optional=false, Direction=RFCINOUT.INOUT)] [XmlArray("FIELDS", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [XmlArrayItem("item", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] ref RFC_FIELDSTable Fields)
 		{
-            object[] results = new object[0];
-			results= SAPInvoke("Rfc_Get_Structure_Definition", new object[]{Tabname, Fields});
+            object[] results = SAPInvoke("Rfc_Get_Structure_Definition", new object[]{Tabname, Fields});
         
 			Tablength = ((int)results[0]);
 			Fields = ((RFC_FIELDSTable)(results[1]));
@@ -62,8 +61,7 @@ namespace Microsoft.MetadirectoryServices.ERP {
 		[RfcMethodAttribute(AbapName="RFC_FUNCTION_SEARCH")]
 		public virtual void Rfc_Function_Search([RfcParameterAttribute(AbapName="FUNCNAME", RfcType=RFCTYPE.RFCTYPE_CHAR, Optional=false, Direction=RFCINOUT.IN, Length=30, Length2=60)] [XmlElement("FUNCNAME", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] string Funcname, [XmlElement("GROUPNAME", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="GROUPNAME", RfcType=RFCTYPE.RFCTYPE_CHAR, Optional=true, Direction=RFCINOUT.IN, Length=26, Length2=52)] string Groupname, [XmlElement("LANGUAGE", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="LANGUAGE", RfcType=RFCTYPE.RFCTYPE_CHAR, Optional=true, Direction=RFCINOUT.IN, Length=1, Length2=2)] string Language, [RfcParameterAttribute(AbapName="FUNCTIONS", RfcType=RFCTYPE.RFCTYPE_TABLE, Optional=false, Direction=RFCINOUT.INOUT)] [XmlArray("FUNCTIONS", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [XmlArrayItem("item", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] ref RFCFUNCTable Functions)
 		{
-            object[] results = new object[0];
-			results= SAPInvoke("Rfc_Function_Search", new object[]{Funcname, Groupname, Language, Functions});
+            object[] results = SAPInvoke("Rfc_Function_Search", new object[]{Funcname, Groupname, Language, Functions});
         
 			Functions = ((RFCFUNCTable)(results[0]));
         }
@@ -72,8 +70,7 @@ namespace Microsoft.MetadirectoryServices.ERP {
 		[RfcMethodAttribute(AbapName="RFC_SYSTEM_INFO")]
 		public virtual void Rfc_System_Info([XmlElement("CURRENT_RESOURCES", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="CURRENT_RESOURCES", RfcType=RFCTYPE.RFCTYPE_INT, Optional=true, Direction=RFCINOUT.OUT, Length=4, Length2=4)] out int Current_Resources, [RfcParameterAttribute(AbapName="DIALOG_USER_TYPE", RfcType=RFCTYPE.RFCTYPE_CHAR, Optional=true, Direction=RFCINOUT.OUT, Length=1, Length2=2)] [XmlElement("DIALOG_USER_TYPE", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] out string Dialog_User_Type, [XmlElement("MAXIMAL_RESOURCES", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="MAXIMAL_RESOURCES", RfcType=RFCTYPE.RFCTYPE_INT, Optional=true, Direction=RFCINOUT.OUT, Length=4, Length2=4)] out int Maximal_Resources, [XmlElement("RECOMMENDED_DELAY", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="RECOMMENDED_DELAY", RfcType=RFCTYPE.RFCTYPE_INT, Optional=true, Direction=RFCINOUT.OUT, Length=4, Length2=4)] out int Recommended_Delay, [RfcParameterAttribute(AbapName="RFC_LOGIN_COMPLETE", RfcType=RFCTYPE.RFCTYPE_CHAR, Optional=true, Direction=RFCINOUT.OUT, Length=1, Length2=2)] [XmlElement("RFC_LOGIN_COMPLETE", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] out string Rfc_Login_Complete, [XmlElement("RFCSI_EXPORT", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="RFCSI_EXPORT", RfcType=RFCTYPE.RFCTYPE_STRUCTURE, Optional=true, Direction=RFCINOUT.OUT)] out RFCSI Rfcsi_Export)
 		{
-            object[] results = new object[0];
-			results= SAPInvoke("Rfc_System_Info", new object[0]);
+            object[] results = SAPInvoke("Rfc_System_Info", new object[0]);
         
 			Current_Resources = ((int)(results[0]));
 			Dialog_User_Type = ((string)(results[1]));
@@ -87,8 +84,7 @@ namespace Microsoft.MetadirectoryServices.ERP {
 		[RfcMethodAttribute(AbapName="RFC_GET_FUNCTION_INTERFACE")]
 		public virtual void Rfc_Get_Function_Interface([XmlElement("FUNCNAME", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="FUNCNAME", RfcType=RFCTYPE.RFCTYPE_CHAR, Optional=false, Direction=RFCINOUT.IN, Length=30, Length2=60)] string Funcname, [XmlElement("LANGUAGE", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="LANGUAGE", RfcType=RFCTYPE.RFCTYPE_CHAR, Optional=true, Direction=RFCINOUT.IN, Length=1, Length2=2)] string Language, [XmlElement("NONE_UNICODE_LENGTH", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [RfcParameterAttribute(AbapName="NONE_UNICODE_LENGTH", RfcType=RFCTYPE.RFCTYPE_CHAR, Optional=true, Direction=RFCINOUT.IN, Length=1, Length2=2)] string None_Unicode_Length, [RfcParameterAttribute(AbapName="PARAMS", RfcType=RFCTYPE.RFCTYPE_TABLE, Optional=false, Direction=RFCINOUT.INOUT)] [XmlArray("PARAMS", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] [XmlArrayItem("item", IsNullable=false, Form=System.Xml.Schema.XmlSchemaForm.Unqualified)] ref RFC_FUNINTTable Params)
 		{
-            object[] results = new object[0];
-			results= SAPInvoke("Rfc_Get_Function_Interface", new object[]{Funcname, Language, None_Unicode_Length, Params});
+            object[] results = SAPInvoke("Rfc_Get_Function_Interface", new object[]{Funcname, Language, None_Unicode_Length, Params});
         
 			Params = ((RFC_FUNINTTable)(results[0]));
 		}

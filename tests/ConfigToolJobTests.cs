@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The configuration tool's jobs (1-6) through SAPBapiDiscoveryAgent and SAPMAILWriter, against
+	/// The configuration tool's jobs through SAPBapiDiscoveryAgent and SAPMAILWriter, against
 	/// a copy of the stand-in system sapdev. Each agent keeps its cache in this test's folder.
 	/// </summary>
 	[Collection("SAP stand-in system")]
