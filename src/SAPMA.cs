@@ -195,14 +195,14 @@ namespace Microsoft.MetadirectoryServices.ERP
 					throw new ServerDownException(_resourceMgr.GetString("MSG_CONNECTION_TO_SAP_FAILED"));
 				}
 
-				string passMinLen;
-				int passMinLenInt;
-				int passMaxLenInt;
-				RetreiveServerPasswordProperties(out passMinLenInt, out passMaxLenInt, out passMinLen);
+				string passPolicy;
+				int passMinLen;
+				int passMaxLen;
+				RetreiveServerPasswordProperties(out passMinLen, out passMaxLen, out passPolicy);
 				
 				// The generator uses the code page character set after inclusion or exclusion
 				// filtering, and the lengths and policy from the server settings.
-				_passwordGenerator = new PasswordGenerator(passMinLenInt, passMaxLenInt, _validCharSet, passMinLen);
+				_passwordGenerator = new PasswordGenerator(passMinLen, passMaxLen, _validCharSet, passPolicy);
 				SAPMAUtils.ZeroStringMemory(password);
 			}
 			catch (Exception ex)
@@ -880,7 +880,6 @@ namespace Microsoft.MetadirectoryServices.ERP
 		/// <returns>Returns an array segmented alphabet strings</returns>
 		private ArrayList GenerateFilterSegments(string currentFilter)
 		{
-			ArrayList filterSet = new ArrayList();
 			string prefixString = string.Empty;
 			string suffixString = string.Empty;
 
@@ -898,7 +897,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			
 			// The search list is built only from the valid character set and depth; the configured
 			// filter contributes just its prefix and the "*" suffix afterwards.
-			filterSet = BuildPaginatedSearchList(null, _searchDepthCount);
+			ArrayList filterSet = BuildPaginatedSearchList(null, _searchDepthCount);
 			FixupPaginatedSearchList(filterSet, prefixString, suffixString);
 			return filterSet;
 		}
@@ -1054,7 +1053,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 					{
 						// A value that is not a number falls back to the default depth; an
 						// overflowing number throws OverflowException, which is not caught here.
-						depthCount = Int32.Parse(entry.Value.ToString());
+						depthCount = Int32.Parse(entry.Value);
 					}
 					catch (FormatException)
 					{
@@ -1416,10 +1415,10 @@ namespace Microsoft.MetadirectoryServices.ERP
 							{
 								// Each structure in a table may carry its own anchor; only when it
 								// has none is the anchor from the alias table used.
-								string structureMcfAnVal = GetAnchorValueFromStructure(anchorCSAttributeCollection, nextStruct);
-								if (IsStringSet(structureMcfAnVal) == false)
+								string structureAnchorValue = GetAnchorValueFromStructure(anchorCSAttributeCollection, nextStruct);
+								if (IsStringSet(structureAnchorValue) == false)
 								{
-									structureMcfAnVal = anchorValue;
+									structureAnchorValue = anchorValue;
 								}
 
 								//SubType/Non-SubType Processing
@@ -1436,13 +1435,13 @@ namespace Microsoft.MetadirectoryServices.ERP
 										if (IsStringSet(currentMap.StructureFieldName))
 										{
 											string structureFieldValue = SAPMAUtils.GetObjectProperty(nextStruct, currentMap.StructureFieldName);
-											AddAVPToImportTable(importTable, structureMcfAnVal, innerObjectProperty, structureFieldValue);
+											AddAVPToImportTable(importTable, structureAnchorValue, innerObjectProperty, structureFieldValue);
 										} //Structure Property
 										else
 										{
 											//Structure (None)
 											string serializedStructure = _sapBindingAgent.SerializeSapObject(nextStruct);
-											AddAVPToImportTable(importTable, structureMcfAnVal, innerObjectProperty, serializedStructure);
+											AddAVPToImportTable(importTable, structureAnchorValue, innerObjectProperty, serializedStructure);
 										} //No Structure Property -> Serialize Structure
 									}
 								}
@@ -1453,13 +1452,13 @@ namespace Microsoft.MetadirectoryServices.ERP
 									{
 										//Process StructureName + FieldName -> CSEntry
 										string structureFieldValue = SAPMAUtils.GetObjectProperty(nextStruct, currentMap.StructureFieldName);
-										AddAVPToImportTable(importTable, structureMcfAnVal, innerObjectProperty, structureFieldValue);
+										AddAVPToImportTable(importTable, structureAnchorValue, innerObjectProperty, structureFieldValue);
 									}
 									else
 									{
 										//Process StructureName -> CSEntry
 										string serializedStructure = _sapBindingAgent.SerializeSapObject(nextStruct);
-										AddAVPToImportTable(importTable, structureMcfAnVal, innerObjectProperty, serializedStructure);
+										AddAVPToImportTable(importTable, structureAnchorValue, innerObjectProperty, serializedStructure);
 									}
 								}
 							}//foreach
@@ -1510,14 +1509,12 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 							// A structure array is rebuilt into a SAP table so it can be
 							// serialized into a single attribute value.
-							string currentStructValue = anchorValue;
-							
 							Object[] arrayStructures = (Object[])aliasTable[anAliasTableKey];
 							SAPTable table = _sapBindingAgent.CreateSapObject(tableName) as SAPTable;
 							_sapBindingAgent.AddInfotypesToTable(table, arrayStructures);
 
 							string tableAsString = _sapBindingAgent.SerializeSapObject(table);
-							AddAVPToImportTable(importTable, currentStructValue, innerObjectProperty, tableAsString);
+							AddAVPToImportTable(importTable, anchorValue, innerObjectProperty, tableAsString);
 						} //Structure is an Array
 						else if (aliasTable[anAliasTableKey] is SAPStructure)
 						{
@@ -1545,7 +1542,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			{
 				// Only the first field of each structure is checked; a structure defined with no
 				// fields throws here.
-				string structDefFirstFieldListOf = ((FieldDef)structDef.Fields[0]).ListOf;
+				string structDefFirstFieldListOf = structDef.Fields[0].ListOf;
 				if (IsStringSet(structDefFirstFieldListOf) && string.Compare(structDefFirstFieldListOf, structureName, true) == 0)
 				{
 					return structDef.Name;
@@ -1889,11 +1886,11 @@ namespace Microsoft.MetadirectoryServices.ERP
 		/// <param name="objectType">Object being processed</param>
 		private void WriteImportTableToFileStream(ImportDBManager importTable, string objectType, bool isFirstObjectType)
 		{
-			string[] selectClause = new string[] { "Anchor", "Attribute" };
-			string[] fieldClause = new string[] { "Anchor", "Attribute", "AttributeValue" };
+			string[] orderByColumns = new string[] { "Anchor", "Attribute" };
+			string[] selectColumns = new string[] { "Anchor", "Attribute", "AttributeValue" };
 			// Rows are sorted by anchor and then attribute, so all values of one entry arrive
 			// together and each anchor starts exactly one record.
-			OleDbDataReader importTableReader = importTable.Select(_tempImportTableName, fieldClause, string.Empty, selectClause, false);
+			OleDbDataReader importTableReader = importTable.Select(_tempImportTableName, selectColumns, string.Empty, orderByColumns, false);
 			if (importTableReader != null)
 			{
 				try
@@ -1959,10 +1956,10 @@ namespace Microsoft.MetadirectoryServices.ERP
 				throw new System.ArgumentException("maFolderPath");
 			}
 
-			int trim = maFolderPath.LastIndexOf("\\");
-			if (trim > 0)
+			int lastSeparatorIndex = maFolderPath.LastIndexOf("\\");
+			if (lastSeparatorIndex > 0)
 			{
-				_maInstanceName = maFolderPath.Substring(trim + 1).Trim();
+				_maInstanceName = maFolderPath.Substring(lastSeparatorIndex + 1).Trim();
 				if (_maInstanceName.StartsWith("\\"))
 				{
 					_maInstanceName = _maInstanceName.Substring(1);
@@ -2207,7 +2204,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			string serverName = string.Empty;
 			if (equalsAndSlashSplit.Length > 0)
 			{
-				serverName = equalsAndSlashSplit[equalsAndSlashSplit.Length - 1].ToString();
+				serverName = equalsAndSlashSplit[equalsAndSlashSplit.Length - 1];
 			}
 			
 			return serverName;
@@ -2509,7 +2506,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 				if (nextParam.IsRef)
 				{
 					string objName = string.Empty;
-					string objValue = string.Empty;
+					string objPropName = string.Empty;
 					string objPropValue = string.Empty;
 					if (nextParam.Alias.IndexOf(".") > 0)
 					{
@@ -2526,30 +2523,30 @@ namespace Microsoft.MetadirectoryServices.ERP
 							// Check to see if it is an Internal System Variable
 							if (IsInternalSystemVariable(nextParam.Alias) == false)
 							{
-								SAPMAUtils.ExtractObjectDotPropertyParts(nextParam.Alias, out objName, out objValue);
+								SAPMAUtils.ExtractObjectDotPropertyParts(nextParam.Alias, out objName, out objPropName);
 							}
 							else
 							{
-								// A system variable is looked up by its full name; objValue then
+								// A system variable is looked up by its full name; objPropName then
 								// stays empty.
 								objName = nextParam.Alias;
 							}
 
 							// A missing alias stops the call and names both the alias and the
 							// parameter.
-							if (aliasTable.Contains(objName.ToString()) == false)
+							if (aliasTable.Contains(objName) == false)
 							{
 								throw new ArgumentException(string.Format(_resourceMgr.GetString("MSG_ALIAS_DOES_NOT_EXIST"), nextParam.Alias, nextParam.Name));
 							}
 
 							object obj = aliasTable[objName] as SAPStructure;
-							objPropValue = _sapBindingAgent.GetObjectPropertyValue(obj, objValue);
+							objPropValue = _sapBindingAgent.GetObjectPropertyValue(obj, objPropName);
 						}
 					}
 					else
 					{
 						//Reference Parameter
-						if (aliasTable.Contains(nextParam.Alias.ToString()) == false)
+						if (aliasTable.Contains(nextParam.Alias) == false)
 						{
 							throw new ArgumentException(string.Format(_resourceMgr.GetString("MSG_ALIAS_DOES_NOT_EXIST"), nextParam.Alias, nextParam.Name));
 						}
@@ -2681,12 +2678,11 @@ namespace Microsoft.MetadirectoryServices.ERP
 			foreach (FieldDef structField in structFields)
 			{
 				string cSEntryAttrVal = string.Empty;
-				string structSubType = string.Empty;
 				bool subTypeSupported = false;
 
 				// The subtype is read again for every field, so the fields set in this loop decide
 				// which mappings later fields use.
-				structSubType = _sapBindingAgent.GetObjectPropertyValue(targetStructure, "SUBTYPE");
+				string structSubType = _sapBindingAgent.GetObjectPropertyValue(targetStructure, "SUBTYPE");
 				if (IsStringSet(structSubType))
 				{
 					subTypeSupported = true;
