@@ -48,10 +48,10 @@ namespace Microsoft.MetadirectoryServices.ERP
 				/// Takes over an already created connection and copies its connection string, so
 				/// the agent counts as online; the connection is not opened here.
 				/// </summary>
-				public SAPBapiDiscoveryAgent(IERPServerConnection IConnection) {
-					if (IConnection == null)
+				public SAPBapiDiscoveryAgent(IERPServerConnection connection) {
+					if (connection == null)
 						throw new ArgumentException(string.Format("Argument '{0}' is empty or not set", "connection"));
-					_activeSapConnection = (SAP.Connector.Connection)IConnection.GetConnection();
+					_activeSapConnection = (SAP.Connector.Connection)connection.GetConnection();
 					_connectionString = _activeSapConnection.ConnectionString;
 				}
 
@@ -82,9 +82,9 @@ namespace Microsoft.MetadirectoryServices.ERP
         {
             foreach (object adapter in _schemaDiscoveryAdapters)
             {
-                var SAPMAVersionQuery = (ISAPMAVersionQuery)adapter;
+                var versionQuery = (ISAPMAVersionQuery)adapter;
 
-                if (SAPMAVersionQuery.IsVersionSupported(SAPReleaseNumber))
+                if (versionQuery.IsVersionSupported(SAPReleaseNumber))
                 {
                     _activeSchemaDiscoveryAdapter = adapter;
                     break;
@@ -107,10 +107,10 @@ namespace Microsoft.MetadirectoryServices.ERP
 
             // Events are wired only after an adapter is chosen, so progress events from the
             // adapter reach callers of this agent.
-            var server = (IERPMetadataCacheMgr)_activeSchemaDiscoveryAdapter;
-            server.OnBeginMetadataCaching += BeginMetadataCachingEventHandler;
-			server.OnMetadataCachingProgress += MetadataCachingProgressEventHandler;
-            server.OnEndMetadataCaching += EndMetadataCachingEventHandler;
+            var cacheMgr = (IERPMetadataCacheMgr)_activeSchemaDiscoveryAdapter;
+            cacheMgr.OnBeginMetadataCaching += BeginMetadataCachingEventHandler;
+			cacheMgr.OnMetadataCachingProgress += MetadataCachingProgressEventHandler;
+            cacheMgr.OnEndMetadataCaching += EndMetadataCachingEventHandler;
             return true;
 
         }
@@ -122,10 +122,10 @@ namespace Microsoft.MetadirectoryServices.ERP
         {
             _activeSchemaDiscoveryAdapter = _schemaDiscoveryAdapters[index];
 
-            IERPMetadataCacheMgr server = (IERPMetadataCacheMgr)_activeSchemaDiscoveryAdapter;
-            server.OnBeginMetadataCaching		+=	BeginMetadataCachingEventHandler;
-            server.OnMetadataCachingProgress	+=	MetadataCachingProgressEventHandler;
-            server.OnEndMetadataCaching			+=	EndMetadataCachingEventHandler;
+            IERPMetadataCacheMgr cacheMgr = (IERPMetadataCacheMgr)_activeSchemaDiscoveryAdapter;
+            cacheMgr.OnBeginMetadataCaching		+=	BeginMetadataCachingEventHandler;
+            cacheMgr.OnMetadataCachingProgress	+=	MetadataCachingProgressEventHandler;
+            cacheMgr.OnEndMetadataCaching			+=	EndMetadataCachingEventHandler;
             return true;
         }
 		
@@ -286,8 +286,8 @@ namespace Microsoft.MetadirectoryServices.ERP
 
             ISAPBapiDiscovery discovery = (ISAPBapiDiscovery)_activeSchemaDiscoveryAdapter;
 
-            ERPFunctionMetadata functionMetadata = new ERPFunctionMetadata();
-            ERPStructureMetadata[] structureMetadatas = new ERPStructureMetadata[0];
+            ERPFunctionMetadata functionMetadata;
+            ERPStructureMetadata[] structureMetadatas;
             discovery.GetBapiMetadataInfo(functionName, out functionMetadata, out structureMetadatas);
 
             // A null function description means the function was not found; structure descriptions
@@ -360,8 +360,8 @@ namespace Microsoft.MetadirectoryServices.ERP
             if (!ConfigToolUtils.IsStringSet(functionName))
                 throw new ArgumentException(string.Format(_sharedResources.GetString("MSG_ARGUMENT_PARAMETER_NOT_SET"), "functionName"));
 
-            FunctionDef functionDef = new FunctionDef(functionName);
-            StructureDefs structureDefs = new StructureDefs();
+            FunctionDef functionDef;
+            StructureDefs structureDefs;
             GetFunctionDef(functionName, out functionDef, out structureDefs);
 
             return structureDefs;
@@ -638,15 +638,15 @@ namespace Microsoft.MetadirectoryServices.ERP
         string QuerySAPVersionNumber()
         {
             string SAPReleaseVersion = string.Empty;
-            SAPConnection _sapConnection = new SAPConnection(_connectionString);
-            _sapConnection.Open();
+            SAPConnection sapConnection = new SAPConnection(_connectionString);
+            sapConnection.Open();
             try
             {
-                SAPReleaseVersion = _sapConnection.SystemRelease.Trim();
+                SAPReleaseVersion = sapConnection.SystemRelease.Trim();
             }
             finally
             {
-                _sapConnection.Close();
+                sapConnection.Close();
             }
             
             return SAPReleaseVersion;

@@ -353,18 +353,18 @@ namespace Microsoft.MetadirectoryServices.ERP
             {
                 foreach(ERPFunctionParameterMetadata parameter in functionInfo.Parameters)
                 {
-                    string removeTableEndings = string.Empty;
+                    string storedStructureName;
 
                     // Table parameters are stored as type structure with "Table" appended to the
                     // structure name. GetFunctionMetadata relies on that suffix to turn them back
                     // into the table type.
                     if(parameter.Type == ERPMetadataStructureType.table)
                     {
-                        removeTableEndings = parameter.Structure + "Table";
+                        storedStructureName = parameter.Structure + "Table";
                     }
                     else
                     {
-                        removeTableEndings = parameter.Structure;
+                        storedStructureName = parameter.Structure;
                     }
 
                     DbAddParameter(functionInfo.Name, 
@@ -376,7 +376,7 @@ namespace Microsoft.MetadirectoryServices.ERP
                                 parameter.Length2,
                                 parameter.Decimals,
                                 parameter.Optional,
-                                removeTableEndings); 
+                                storedStructureName); 
 
                 }
 
@@ -461,8 +461,7 @@ namespace Microsoft.MetadirectoryServices.ERP
                 throw new System.ArgumentException(string.Format("Argument '{0}' is empty or not set","functionName"));
             }
 
-            ERPFunctionMetadata ret = GetFunctionMetadata(functionName);
-            return ret;
+            return GetFunctionMetadata(functionName);
         }
 
         [EnvironmentPermissionAttribute(SecurityAction.LinkDemand, Unrestricted=true)]
@@ -473,9 +472,7 @@ namespace Microsoft.MetadirectoryServices.ERP
                 throw new System.ArgumentException(string.Format("Argument '{0}' is empty or not set","structureName"));
             }
 
-            ERPStructureMetadata ret = GetStructureMetadata(structureName);
-
-            return ret;
+            return GetStructureMetadata(structureName);
         }
 
         #endregion
@@ -922,8 +919,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 
         private string DbGetConnectionString()
         {
-                string ret = string.Format(DBPROVIDER_CONNECTIONSTRING_FORMAT,_cacheFileName);
-                return ret;
+                return string.Format(DBPROVIDER_CONNECTIONSTRING_FORMAT,_cacheFileName);
         }
           
         [EnvironmentPermissionAttribute(SecurityAction.LinkDemand, Unrestricted=true)]
@@ -1225,7 +1221,7 @@ namespace Microsoft.MetadirectoryServices.ERP
             }
             else if(data is bool || data is int)
             {
-                string dataString = string.Empty;
+                string dataString;
 
                 // This branch is reached only for a boxed bool or int, so data is never null here.
                 if(data == null)

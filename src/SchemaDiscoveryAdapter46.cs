@@ -56,7 +56,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 		const string BAPI_CACHEFILE_PREFIX = "BapiCache_";
 		const string BAPI_SEARCH_FILTER_DELIMS = ";";
-		const string CHANGE_TYPE_SUFFIX = "X";
+		const string CLASS_TYPE_EXCEPTION = "X";
 
 		const int	MAX_ROWCOUNT = 1000;
 
@@ -235,8 +235,8 @@ namespace Microsoft.MetadirectoryServices.ERP
 			if (!ConfigToolUtils.IsStringSet(bapiName))
 				throw new ArgumentNullException(string.Format("Argument '{0}' is empty or not set", "bapiName"));
 
-			ERPFunctionMetadata metaFunc = new ERPFunctionMetadata();
-			ERPStructureMetadata[] metaStructureList = new ERPStructureMetadata[0];
+			ERPFunctionMetadata metaFunc;
+			ERPStructureMetadata[] metaStructureList;
 			// The structures found are discarded; only the function metadata is returned.
 			if (GetBapiMetadataInfo(bapiName, out metaFunc, out metaStructureList))
 				return metaFunc;
@@ -300,9 +300,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 		[System.Security.Permissions.EnvironmentPermissionAttribute(System.Security.Permissions.SecurityAction.LinkDemand, Unrestricted=true)]
 		public ERPStructureMetadata GetStructureMetadataInfo(string structureName)
 		{
-            ERPStructureMetadata structure =  _metadataCacheManager.GetStructure(structureName);
-
-			return structure;
+			return _metadataCacheManager.GetStructure(structureName);
 		}
 
 		#endregion
@@ -443,8 +441,8 @@ namespace Microsoft.MetadirectoryServices.ERP
 					foreach (string bapiName in bapiList)
 					{
 						// Get structures and functions definition from SAP
-						ERPFunctionMetadata metaFunc = new ERPFunctionMetadata();
-						ERPStructureMetadata[] metaStructureList = new ERPStructureMetadata[0];
+						ERPFunctionMetadata metaFunc;
+						ERPStructureMetadata[] metaStructureList;
 
 						bool bGetMetadataFromSAP = ExtractBapiMetadataInfo(bapiName, out metaFunc, out metaStructureList);
 						if (!bGetMetadataFromSAP)
@@ -556,7 +554,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 		private string GenerateCacheFileName()
 		{
-			string funcName = string.Empty;
+			string fileNameSuffix = string.Empty;
 			string hostName = string.Empty;
 
 			// Parse connection string to determine appropriate CONNECTION string cachefile name
@@ -609,7 +607,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			{
 				if (ConfigToolUtils.IsCharValidFileName(hostName[i]))
 				{
-					funcName = hostName[i] + funcName;
+					fileNameSuffix = hostName[i] + fileNameSuffix;
 				}
 				else
 				{
@@ -621,15 +619,14 @@ namespace Microsoft.MetadirectoryServices.ERP
 			string executingDir = Path.GetDirectoryName(this.GetType().Assembly.Location);
 
 			// The cache file sits next to this assembly and has no extension.
-			return executingDir + Path.DirectorySeparatorChar + BAPI_CACHEFILE_PREFIX + funcName;
+			return executingDir + Path.DirectorySeparatorChar + BAPI_CACHEFILE_PREFIX + fileNameSuffix;
 		}
 
 		private string GetOfflineModeCacheFilename()
 		{
 			if (IsOfflineModeEnabled())
 			{
-				string offlineModeCacheFilename = this.GetApplicationSettingValue("OfflineCacheFilename");
-				return offlineModeCacheFilename;
+				return this.GetApplicationSettingValue("OfflineCacheFilename");
 			}
 			else
 			{
@@ -645,28 +642,28 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 		private string GetApplicationSettingValue(string settingName)
 		{
-			string regProvider = string.Empty;
+			string settingValue = string.Empty;
 			string regPath = GetApplicationSettingsRegPath();
 			
 			// Settings are read from the current user hive under the application name subkey.
-			RegistryKey hklmSchemaSetting = Registry.CurrentUser.OpenSubKey(regPath);
-			if (hklmSchemaSetting != null)
+			RegistryKey settingsKey = Registry.CurrentUser.OpenSubKey(regPath);
+			if (settingsKey != null)
 			{
 				try
 				{
-					regProvider = (string)hklmSchemaSetting.GetValue(settingName);
+					settingValue = (string)settingsKey.GetValue(settingName);
 				}
 				finally
 				{
-					hklmSchemaSetting.Close();
+					settingsKey.Close();
 				}
 			}
 
 			// GetValue returns null for a missing value, so an absent setting becomes an empty
 			// string.
-			if (regProvider != null)
+			if (settingValue != null)
 			{
-				return regProvider;
+				return settingValue;
 			}
 			else
 			{
@@ -676,8 +673,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 		private string GetApplicationSettingsRegPath()
 		{
-			string regPath = Path.Combine(REGKEY_APPLICATION_ROOT, ApplicationName);
-			return regPath;
+			return Path.Combine(REGKEY_APPLICATION_ROOT, ApplicationName);
 		}
 
 		#endregion 
@@ -726,7 +722,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 					
 					// Get all structures used in this function
 					if (!ConfigToolUtils.IsStringSet(item.Fieldname.Trim()) && 
-						!rfcClassType.Equals(CHANGE_TYPE_SUFFIX))
+						!rfcClassType.Equals(CLASS_TYPE_EXCEPTION))
 					{
 						// Get structure definition
 						ERPStructureMetadata metaStructure = ExtractStructureMetadataInfo(item.Tabname);
@@ -848,13 +844,11 @@ namespace Microsoft.MetadirectoryServices.ERP
 		
 		private string[] GetBapiNamesFromSAP()
 		{
-			string[] bapiNameList = null;
-			
 			ArrayList funcList = new ArrayList();
 
 			// Search the remote for Function Names (from RFC_FUNCTION_SEARCH)
 			//
-			RFCFUNCTable functionsDef = new RFCFUNCTable(); // class auto generated by sapnco tool
+			RFCFUNCTable functionsDef; // class auto generated by sapnco tool
 			SchemaDiscoveryProxy46 proxy = new SchemaDiscoveryProxy46();
 			// The search takes a connection from the connection string rather than
 			// _activeSapConnection.
@@ -888,7 +882,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 				}
 			}
 
-			bapiNameList = new string[funcList.Count];
+			string[] bapiNameList = new string[funcList.Count];
 			funcList.CopyTo(bapiNameList, 0);
 			return bapiNameList;
 		}
@@ -1052,22 +1046,21 @@ namespace Microsoft.MetadirectoryServices.ERP
 		{
 			// This key is built from the class Name rather than ApplicationName, unlike
 			// GetApplicationSettingsRegPath.
-			RegistryKey hklmSchemaSetting = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\ERP Management Agent\" + Name);
-			if (hklmSchemaSetting != null)
+			RegistryKey settingsKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\ERP Management Agent\" + Name);
+			if (settingsKey != null)
 			{
 				try
 				{
-					string supportedVersions = (string)hklmSchemaSetting.GetValue("Supported SAP Versions");
+					string supportedVersions = (string)settingsKey.GetValue("Supported SAP Versions");
 					if (ConfigToolUtils.IsStringSet(supportedVersions))
 					{
 						// delimiters
-						string [] parsedVersions = supportedVersions.Split(",;".ToCharArray());
-						return parsedVersions;
+						return supportedVersions.Split(",;".ToCharArray());
 					}
 				}
 				finally
 				{
-					hklmSchemaSetting.Close();
+					settingsKey.Close();
 				}
 			}
 
