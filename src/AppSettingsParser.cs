@@ -152,9 +152,9 @@ namespace Microsoft.MetadirectoryServices.ERP
 		public void SetStringValue( string sectionName, string itemName, string itemValue )
 		{
 			// an xml node holding a section to the xml blob
-			XmlNode newSectionNode = null;
+			XmlNode newSectionNode;
 			// the new item to be placed in a section
-			XmlNode newItemNode = null;
+			XmlNode newItemNode;
 
 			// find the sections, create the section
 			// if it does not exist already
@@ -268,13 +268,13 @@ namespace Microsoft.MetadirectoryServices.ERP
 			sectionNode.Attributes.SetNamedItem(attributeNode);
 
 			// append to the document as child node
-			XmlNode newNode = _configDataDoc.DocumentElement.SelectSingleNode(CONFIG_SECTION_ROOT_XPATH);
+			XmlNode sectionsNode = _configDataDoc.DocumentElement.SelectSingleNode(CONFIG_SECTION_ROOT_XPATH);
 			// The root must be named "sections"; a loaded document with another root makes every
 			// new section fail with this exception.
-			if (newNode == null)
+			if (sectionsNode == null)
 				throw new XmlException(string.Format("container node {0} missing from loaded document", CONFIG_SECTION_TAGNAME)) ;
 
-			sectionNode = newNode.AppendChild(sectionNode);
+			sectionNode = sectionsNode.AppendChild(sectionNode);
 			return sectionNode;
 		}
 

@@ -49,10 +49,10 @@ namespace Microsoft.MetadirectoryServices.ERP
 		public static char[] RefineCharacterSet(char[] characterSetArray, Regex exclusion, bool exlude)
 		{
 			char[] charSet;
-			// list starts as a full copy for exclusion mode; list2 starts empty and collects
+			// remaining starts as a full copy for exclusion mode; matches starts empty and collects
 			// matches for inclusion mode.
-			ArrayList list = new ArrayList(characterSetArray);
-			ArrayList list2 = new ArrayList();
+			ArrayList remaining = new ArrayList(characterSetArray);
+			ArrayList matches = new ArrayList();
 
 			for (int i = 0; i < characterSetArray.Length; i++)
 			{
@@ -61,23 +61,23 @@ namespace Microsoft.MetadirectoryServices.ERP
 					// ArrayList.Remove drops only the first equal element, so duplicate characters
 					// in the input each get removed on their own pass.
 					if (exclusion.IsMatch(Convert.ToString(characterSetArray[i])))
-						list.Remove(characterSetArray[i]);
+						remaining.Remove(characterSetArray[i]);
 				}
 				else
 				{
 					if (exclusion.IsMatch(Convert.ToString(characterSetArray[i])))
-						list2.Add(characterSetArray[i]);
+						matches.Add(characterSetArray[i]);
 				}
 			}
 			if (exlude)
 			{
-				charSet = new char[list.Count];
-				list.CopyTo(charSet, 0);
+				charSet = new char[remaining.Count];
+				remaining.CopyTo(charSet, 0);
 			}
 			else
 			{
-				charSet = new char[list2.Count];
-				list2.CopyTo(charSet, 0);
+				charSet = new char[matches.Count];
+				matches.CopyTo(charSet, 0);
 			}
 
 			return charSet;
@@ -96,8 +96,8 @@ namespace Microsoft.MetadirectoryServices.ERP
 			{
 				// IsStringSet on a single-character string is always true, so only the control and
 				// whitespace tests filter anything.
-				if (!(char.IsControl((char)characterSet[i]))	&&
-					!(char.IsWhiteSpace((char)characterSet[i])) &&
+				if (!(char.IsControl(characterSet[i]))	&&
+					!(char.IsWhiteSpace(characterSet[i])) &&
 					IsStringSet(Convert.ToString(characterSet[i]))
 					)
 					charList.Add(characterSet[i]);

@@ -163,13 +163,13 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 				try
 				{
-					int n = cmd.ExecuteNonQuery();
+					cmd.ExecuteNonQuery();
 				}
 
 				finally
 				{
 					if (cmd != null)
-						((IDisposable)cmd).Dispose();
+						cmd.Dispose();
 				}
 
 				// assign the latest table name to the current object
@@ -218,7 +218,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			finally
 			{
 				if (cmd != null)
-					((IDisposable)cmd).Dispose();
+					cmd.Dispose();
 			}
 
 			return true;
@@ -246,7 +246,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 				sb.Remove(sb.Length - 1, 1);
 
 			string columns = sb.ToString();
-			string cmdLine = string.Empty;
+			string cmdLine;
 
 			if (unique)
 			{
@@ -267,7 +267,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			finally
 			{
 				if (cmd != null)
-					((IDisposable)cmd).Dispose();
+					cmd.Dispose();
 			}
 
 			return true;
@@ -337,7 +337,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 		/// <returns>the row count that satisified the SQL statement</returns>
 		public int SelectCount(string tableName, string filter)
 		{
-			string commandText = string.Empty;
+			string commandText;
 			if (IsStringSet(filter))
 				commandText = string.Format("SELECT COUNT(*) FROM {0} WHERE {1}", tableName, filter);
 			else

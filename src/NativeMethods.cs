@@ -25,7 +25,7 @@ namespace Microsoft.MetadirectoryServices.ERP
         public static extern void GetLocalTime(out SystemTime localTime);
 
         [DllImport("kernel32.dll", ExactSpelling = true)]
-        public static extern void GetSystemTime(out SystemTime localTime);
+        public static extern void GetSystemTime(out SystemTime systemTime);
 
         private NativeMethods()
         {

@@ -95,8 +95,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 			{
 				zone.DaylightDate = new SystemTime();
 			}
-			DateTime retVal = zone.ToLocalTime(inputDateTimeUTC);
-			return retVal;
+			return zone.ToLocalTime(inputDateTimeUTC);
 		}
 
 		/// <summary>

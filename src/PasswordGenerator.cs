@@ -60,8 +60,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 
 			// validate the requested character set contains only alpha numeric characters
 			_alphaCharSet = SAPMAUtils.GenerateAlphaCharSet(validCharSet);
-			int len = _alphaCharSet.Length;
-			if (len < MIN_CHARACTER_SET)
+			if (_alphaCharSet.Length < MIN_CHARACTER_SET)
 				throw new ArgumentOutOfRangeException("validCharSet");
 		}
 

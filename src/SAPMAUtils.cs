@@ -37,9 +37,7 @@ namespace Microsoft.MetadirectoryServices.ERP
                 File.Delete(importDBPath);
 
             // create and instance of imporDBManager
-            ImportDBManager dbManager = new ImportDBManager(importDBPath);
-
-            return dbManager;
+            return new ImportDBManager(importDBPath);
         }
 
         /// <summary>
@@ -92,9 +90,7 @@ namespace Microsoft.MetadirectoryServices.ERP
 
             foreach (SAPStructure row in tableObject)
             {
-                string tmpItem = GetObjectProperty(row, parameterFieldName); // Get column;
-
-                items.Add(tmpItem);
+                items.Add(GetObjectProperty(row, parameterFieldName)); // Get column;
 
             }
 
@@ -103,15 +99,15 @@ namespace Microsoft.MetadirectoryServices.ERP
 
         public static Object[] SAPTable2Array(SAPTable sapTable)
         {
-            ArrayList anchors = new ArrayList();
+            ArrayList rows = new ArrayList();
 
             // extract all structures
             foreach (SAPStructure structure in sapTable)
             {
-                anchors.Add(structure);
+                rows.Add(structure);
             }
 
-            return anchors.ToArray();
+            return rows.ToArray();
         }
 
         /// <summary>
@@ -128,7 +124,7 @@ namespace Microsoft.MetadirectoryServices.ERP
             {
                 if (parameterInfo.IsStructure)
                 {
-                    string structName = parameterInfo.StructureName.ToString();
+                    string structName = parameterInfo.StructureName;
 
                     // Table parameters have structure names ending in "Table" (case ignored); the
                     // suffix is removed before comparing with the infotype name.
@@ -217,14 +213,14 @@ namespace Microsoft.MetadirectoryServices.ERP
 
             OperationStepCollection newSteps = new OperationStepCollection();
 
-            string[] aliasQueue = new string[] { };
+            string[] aliasQueue;
             FunctionRef fRef = currentStep as FunctionRef;
 
             // The non-ref aliases of the current function are the values it supplies; later
             // functions are kept when one of their ref aliases names one of these.
-            ArrayList funcList = GetAliasFromFunctionRef(fRef, false);
-            aliasQueue = new string[funcList.Count];
-            funcList.CopyTo(aliasQueue, 0);
+            ArrayList suppliedAliases = GetAliasFromFunctionRef(fRef, false);
+            aliasQueue = new string[suppliedAliases.Count];
+            suppliedAliases.CopyTo(aliasQueue, 0);
 
             if (inclusive)
                 newSteps.Add(currentStep);
@@ -237,11 +233,11 @@ namespace Microsoft.MetadirectoryServices.ERP
                 {
                     FunctionRef funcRef = newStep as FunctionRef;
 
-                    ArrayList funcRefList = GetAliasFromFunctionRef(funcRef, true);
+                    ArrayList refAliases = GetAliasFromFunctionRef(funcRef, true);
 
-                    foreach (string funcName in funcRefList)
+                    foreach (string refAlias in refAliases)
                     {
-                        if (CheckArrayContainsValue(aliasQueue, funcName))
+                        if (CheckArrayContainsValue(aliasQueue, refAlias))
                         {
                             newSteps.Add(newStep);
                             break;
@@ -299,8 +295,8 @@ namespace Microsoft.MetadirectoryServices.ERP
         /// <returns></returns>
         public static string GetCSEntryNameFromAttributeMap(CSAttributes csAttributeMappings, string paramPropStructName, string subtypeVal, string fldName)
         {
-            string name = string.Empty;
-            string csObjName = string.Empty;
+            string name;
+            string csObjName;
             bool checkForSubType = false;
             if (IsStringSet(subtypeVal))
                 checkForSubType = true;
@@ -566,17 +562,13 @@ namespace Microsoft.MetadirectoryServices.ERP
         /// <returns></returns>
         public static string GetObjectProperty(object targetObject, string propertyName)
         {
-            string assignStruct = string.Empty;
-
-            PropertyInfo[] props = targetObject.GetType().GetProperties();
-
             PropertyInfo propInfo = targetObject.GetType().GetProperty(propertyName);
             // A number is given as text in the invariant culture; a missing property yields an
             // empty string.
             if (propInfo != null)
                 return Convert.ToString(propInfo.GetValue(targetObject, null), System.Globalization.CultureInfo.InvariantCulture);
 
-            return assignStruct;
+            return string.Empty;
         }
 
         private static bool StringExistsInCollection(ICollection collection, string searchKey)
@@ -604,7 +596,7 @@ namespace Microsoft.MetadirectoryServices.ERP
         {
             // remove table suffix
             int structLength = structName.Length;
-            int extractLength = structLength - 5;
+            int extractLength = structLength - SAPMAConstants.TABLE_LENGTH;
             string newStructString = structName.Substring(0, extractLength);
 
             return newStructString;
@@ -637,15 +629,15 @@ namespace Microsoft.MetadirectoryServices.ERP
             {
                 // Lower-cases all text, so "JOHN  mcDONALD" becomes "John Mcdonald"; repeated
                 // spaces collapse to one.
-                foreach (string words in text.ToLower().Split(' '))
+                foreach (string part in text.ToLower().Split(' '))
                 {
-                    string temp = string.Empty;
-                    string temp2 = words.Trim();
-                    if (temp2.Length == 0)
+                    string firstLetter;
+                    string word = part.Trim();
+                    if (word.Length == 0)
                         continue;
-                    temp = temp2[0].ToString().ToUpper();
-                    temp2 = temp + temp2.Substring(1);
-                    returnValue.Append(temp2 + " ");
+                    firstLetter = word[0].ToString().ToUpper();
+                    word = firstLetter + word.Substring(1);
+                    returnValue.Append(word + " ");
                 }
             }
             return returnValue.ToString().Trim();
