@@ -960,19 +960,8 @@ namespace Microsoft.MetadirectoryServices.ERP
         private OleDbDataReader DbGetDataReader(string commandText)
         {
             OleDbCommand command = new OleDbCommand(commandText, this._dbConnection);
-                        
-            OleDbDataReader dr = null;
-            
-            try
-            {
-                dr = command.ExecuteReader();
-            }
-            catch(OleDbException ex)
-            {
-                throw;
-            }
 
-            return dr;
+            return command.ExecuteReader();
         }
 
         [EnvironmentPermissionAttribute(SecurityAction.LinkDemand, Unrestricted=true)]
